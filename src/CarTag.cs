@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CarTag : MonoBehaviour
+{
+	public GameConstants.CarTypes Car;
+}
