@@ -51,7 +51,7 @@ public class AnalyticsManager : TORBENIASingleton<AnalyticsManager>
     /// A failed send is only logged as a warning and is never retried. A null data argument is
     /// allowed.
     /// </summary>
-    public void SendCustomEvent(string eventName, IDictionary<string, object> data)
+    public void SendCustomEvent(string eventName, IDictionary<string, object> data = null)
     {
         if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
         {

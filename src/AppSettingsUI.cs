@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using QgLibCs;
 using FSG.Log.Requests;
 using FSG.Util;
 using FSG.Log;

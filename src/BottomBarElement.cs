@@ -1,5 +1,3 @@
-using FSGMessaging;
-
 public class BottomBarElement : BarElementBase
 {
     public GameConstants.ScrollableMenu ScrollableMenuInstance;

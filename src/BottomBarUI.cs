@@ -1,4 +1,3 @@
-using FSGMessaging;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using FSGMessaging;
 using UnityEngine;
 using UnityEngine.UI;
 

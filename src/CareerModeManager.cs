@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FSG.Log;
-using FSG.SimpleJSON;
-using FSGUtil;
 using MovementEffects;
 using PlayFab;
 using PlayFab.ClientModels;

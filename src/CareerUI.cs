@@ -224,8 +224,8 @@ public class CareerUI : UIScreen,
         if (animateResults)
         {
             yield return Timing.WaitForSeconds(TIME_BEFORE_SHOWING_RESULTS);
-            TORBENIASingleton<UIManager>.Instance.ParallaxUIInstance.Show();
-            TORBENIASingleton<UIManager>.Instance.ScrollableMainMenuInstance.Show();
+            TORBENIASingleton<UIManager>.Instance.ParallaxUIInstance.Show(true);
+            TORBENIASingleton<UIManager>.Instance.ScrollableMainMenuInstance.Show(true);
             // The race is exited only after the delay, so the finish stays visible before the
             // menus return.
             TORBENIASingleton<ApplicationManager>.Instance.ExitRace(false,false,false);

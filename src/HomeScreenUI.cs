@@ -69,7 +69,7 @@ public class HomeScreenUI : UIScreen
 		_originialGameLogoPosition = GameLogoImage.transform.position;
 
 		// Stats stay hidden until races completed is strictly greater than the threshold.
-		StatsButton.gameObject.SetActive(TORBENIASingleton<PlayerStatisticsManager>.Instance.GetRacesComplete() > GameConstants.NUMBER_OF_GAMES_TO_SHOW_STATS);
+		StatsButton.gameObject.SetActive(TORBENIASingleton<PlayerStatisticsManager>.Instance.GetRacesComplete(true, true, true) > GameConstants.NUMBER_OF_GAMES_TO_SHOW_STATS);
 		StatsButton.transform.localScale = Vector3.one;
 	}
 
@@ -143,7 +143,7 @@ public class HomeScreenUI : UIScreen
 		PlayerNameText.text = PlayFab.PlayFabClientAPI.IsClientLoggedIn() ? 
 							  TORBENIASingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.PlayerName : " - ";
 	
-		bool shouldShowStatsButton = TORBENIASingleton<PlayerStatisticsManager>.Instance.GetRacesComplete() > GameConstants.NUMBER_OF_GAMES_TO_SHOW_STATS;
+		bool shouldShowStatsButton = TORBENIASingleton<PlayerStatisticsManager>.Instance.GetRacesComplete(true, true, true) > GameConstants.NUMBER_OF_GAMES_TO_SHOW_STATS;
 		// Only a transition from hidden to shown gets the scale-from-zero animation and delayed
 		// sound; an already visible button is left alone.
 		if(shouldShowStatsButton && !StatsButton.gameObject.activeSelf)

@@ -128,7 +128,7 @@ public class HotLapsUI : UIScreen, InputManager.IInputHandler
     /// dropped twice. Showing refreshes the visuals but does not take focus; the caller must call
     /// SetFocus(true).
     /// </summary>
-    public override void Show( bool state )
+    public void Show( bool state )
     {
         if ( IsShowing == state )
         {
@@ -145,7 +145,7 @@ public class HotLapsUI : UIScreen, InputManager.IInputHandler
         }
     }
 
-    public override void SetFocus( bool state )
+    public void SetFocus( bool state )
     {
         // State = true we can accept input, state = false we ignore input
         if ( state )
@@ -227,9 +227,9 @@ public class HotLapsUI : UIScreen, InputManager.IInputHandler
         int aiQuantity = FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Tracks.AIQuantity;
         FSGSingleton<PlayerPreferencesManager>.Instance.SetAIQuantity( aiQuantity );
 
-        // Any opponent count above zero gives SingleEnemy, whatever the count; for example, 3 AI
-        // still maps to SingleEnemy and 0 maps to Solo.
-        GameConstants.RaceType raceMode = aiQuantity > 0 ? GameConstants.RaceType.SingleEnemy : GameConstants.RaceType.Solo;
+        // Any opponent count above zero gives SinglePlayer, whatever the count; for example, 3 AI
+        // still maps to SinglePlayer and 0 maps to HotLaps.
+        GameConstants.RaceType raceMode = aiQuantity > 0 ? GameConstants.RaceType.SinglePlayer : GameConstants.RaceType.HotLaps;
         FSGSingleton<PlayerPreferencesManager>.Instance.SetRaceMode( raceMode );
 
         // The loading screen is shown before the scene load begins, so it covers the transition.

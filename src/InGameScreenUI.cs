@@ -106,7 +106,7 @@ public class InGameScreenUI : UIScreen {
         
         // Practice has no opponents, so the position cards and the leader's running delta are
         // skipped and the cards keep showing recent lap times.
-        if (FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastRaceMode == GameConstants.RaceType.Practice) {
+        if (FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastRaceMode == GameConstants.RaceType.HotLaps) {
             return;
         }
 
@@ -197,7 +197,7 @@ public class InGameScreenUI : UIScreen {
         // length, e.g. 3/3 not 4/3.
         CurrentLapText.text = $"<color=#ffff00ff>{Mathf.Min(completedLap + 1, IRDSStatistics.totalLaps)}</color>/{IRDSStatistics.totalLaps}";
         
-        if (FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastRaceMode == GameConstants.RaceType.Practice) {
+        if (FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastRaceMode == GameConstants.RaceType.HotLaps) {
             // Lap 1 has no earlier session lap to compare with, so no delta is shown for it.
             if (completedLap > 1) {
                 var lapTimeDelta = 0f;
@@ -347,7 +347,7 @@ public class InGameScreenUI : UIScreen {
             element.gameObject.SetActive(false);
         }
 
-        if (FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastRaceMode == GameConstants.RaceType.Practice) {
+        if (FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastRaceMode == GameConstants.RaceType.HotLaps) {
             CurrentPositionText.text = $"-/-";
             return;
         }

@@ -4,8 +4,6 @@ using Crosstales.BWF;
 using Crosstales.BWF.Model;
 using PlayFab;
 using UnityEngine.EventSystems;
-using TORBENIA.Components;
-using TORBENIA.Components.UI;
 using TORBENIA.Util;
 using UnityEngine;
 using UnityEngine.UI;
@@ -154,7 +152,7 @@ public class NameEntryUI : UIScreen
 
         if (!nameInAppropriate)
         {
-            foreach (TORBENIADriver driver in TORBENIASingleton<ApplicationManager>.Instance.RegisteredDrivers)
+            foreach (FSGDriver driver in TORBENIASingleton<ApplicationManager>.Instance.RegisteredDrivers)
             {
                 // Checks the untrimmed input, so a driver's real name with extra spaces around it
                 // does not match here.

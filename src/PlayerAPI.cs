@@ -210,7 +210,7 @@ public class PlayerAPI : FSGSingleton<PlayerAPI>
     {
         switch (FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastRaceMode)
         {
-            case GameConstants.RaceType.Practice:
+            case GameConstants.RaceType.HotLaps:
                 break;
 
             case GameConstants.RaceType.MultiPlayer:

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Facebook.Unity;
 using TORBENIA.Log;
 using PlayFab;
-using PlayFab.ClientModels;
 using UnityEngine;
 using PlayFab.Json;
 using System.IO;

@@ -1,8 +1,6 @@
 using System;
 using Crosstales.BWF;
 using Crosstales.BWF.Model;
-using TORBENIA;
-using TORBENIA.Components.UI;
 using TORBENIA.Util;
 using Photon;
 using UnityEngine;

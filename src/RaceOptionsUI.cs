@@ -1,4 +1,3 @@
-using FSG.MVC.View;
 using FSG.Util;
 using System;
 using UnityEngine;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using FSG.Log;
-using FSG.Managers;
 using FSG.Util;
 using MovementEffects;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using FSG.Managers;
 using FSG.Util;
 using System.Collections.Generic;
 

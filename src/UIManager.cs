@@ -43,10 +43,6 @@ public class UIManager : FSGSingleton<UIManager>
     [HideInInspector] public MultiPlayerLobbyUI MultiPlayerLobbyUIInstance;
     [HideInInspector] public MultiPlayerBottomBarUI MultiPlayerBottomBarUIInstance;
     [HideInInspector] public PrivateRaceCreationUI PrivateRaceCreationUIInstance;
-    /// <summary>
-    /// Not looked up in Awake with the other panels, yet HideAllUI and the warning screens call it
-    /// on every screen change.
-    /// </summary>
     [HideInInspector] public GenericWarningUI GenericWarningUIInstance;
     
 
@@ -171,7 +167,7 @@ public class UIManager : FSGSingleton<UIManager>
         MonobehaviourHelpers.CheckChildComponentExists(this, out StatisticsUIInstance);
         MonobehaviourHelpers.CheckChildComponentExists(this, out TopBarUIInstance);
         MonobehaviourHelpers.CheckChildComponentExists(this, out AppSettingsUIInstance);
-        MonobehaviourHelpers.CheckChildComponentExists(this, out LinkErrorUInstance);
+        MonobehaviourHelpers.CheckChildComponentExists(this, out GenericWarningUIInstance);
         MonobehaviourHelpers.CheckChildComponentExists(this, out ParallaxUIInstance);
         MonobehaviourHelpers.CheckChildComponentExists(this, out MultiPlayerWaitingRoomUIInstance);
         MonobehaviourHelpers.CheckChildComponentExists(this, out MultiPlayerPleaseWaitUIInstance);
