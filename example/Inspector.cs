@@ -39,8 +39,18 @@ public static class Inspector
         return go;
     }
 
-    /// <summary>Fills every component of the roots made since the last call, then activates them (Awake, OnEnable).</summary>
+    /// <summary>Fills every component of the roots made since the last call, then activates them (Awake, OnEnable); a
+    /// screen a set-up left showing keeps its panel on until the game first hides it.</summary>
     public static void ActivateAll()
+    {
+        var roots = FillAll();
+        foreach (var screen in roots.SelectMany(r => r.GetComponentsInChildren<UIScreen>(true)))
+            if (!ShownAtStart.Contains(screen.GetType()) && !screen.IsShowing) screen.MainBackgroundButton.gameObject.SetActive(false);
+        foreach (var root in roots) root.SetActive(true);
+    }
+
+    /// <summary>Fills every component of the roots made since the last call and leaves them inactive (prefab templates).</summary>
+    public static GameObject[] FillAll()
     {
         var roots = Pending.ToArray();
         Pending.Clear();
@@ -56,9 +66,7 @@ public static class Inspector
                 FillComponent(component, roots);
             }
         }
-        foreach (var screen in roots.SelectMany(r => r.GetComponentsInChildren<UIScreen>(true)))
-            if (!ShownAtStart.Contains(screen.GetType())) screen.MainBackgroundButton.gameObject.SetActive(false);
-        foreach (var root in roots) root.SetActive(true);
+        return roots;
     }
 
     static bool IsSerialized(FieldInfo field)

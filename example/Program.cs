@@ -12,12 +12,14 @@ using UnityEngine.UI;
 /// </summary>
 public static class Program
 {
-    public const string Usage = "commands: click PATH | toggle PATH | type PATH TEXT | slide PATH VALUE | drag PATH DX | key NAME | wait SECONDS | show | quit";
+    public const string Usage = "commands: click PATH | toggle PATH | type PATH TEXT | slide PATH VALUE | drag PATH DX | key NAME | wait SECONDS | show | quit"
+        + " | room TRACK CAR TIME LAPS PLAYERS [NAME PASSWORD] | player NICK | leave NICK | disconnect | resume";
 
     public static int Main(string[] args)
     {
         string data = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("RACING_DATA") ?? "save";
         Debug.Out = Console.Error;
+        if (Enum.TryParse(Environment.GetEnvironmentVariable("RACING_PLATFORM"), out RuntimePlatform platform)) Application.platform = platform;
         Game.Start(data);
         Console.WriteLine(Usage);
         string line;
@@ -37,6 +39,7 @@ public static class Program
             }
         }
         EngineHost.Quit();
+        EngineHost.Reset();   // as Unity does on quit, every object is destroyed (OnDestroy flushes pending saves)
         return 0;
     }
 }
@@ -50,9 +53,13 @@ public static class Game
     public static void Start(string dataFolder)
     {
         EngineHost.Reset();
+        PhotonNetwork.Reset();
         Application.persistentDataPath = Path.GetFullPath(dataFolder);
         Directory.CreateDirectory(Application.persistentDataPath);
         Resources.Root = Path.Combine(AppContext.BaseDirectory, "Resources");
+        // No outside server is reached: web downloads fail at once; the log service is a local stand-in.
+        WWW.Offline = true;
+        Environment.SetEnvironmentVariable("FSG_WEB_SERVICE_URL", LogService.Start());
         Scenes.Register();
         SceneManagerLoad(Scenes.First);
     }
@@ -76,6 +83,7 @@ public static class Game
                 break;
             case "toggle":
                 var toggle = Find<Toggle>(path);
+                if (!toggle.interactable) throw new InvalidOperationException(path + " is not interactable");
                 toggle.isOn = !toggle.isOn;
                 break;
             case "type":
@@ -95,6 +103,22 @@ public static class Game
                 return Show();
             case "show":
                 return Show();
+            case "room":
+                RemotePlayers.AddRoom(path + " " + rest);
+                break;
+            case "player":
+                RemotePlayers.Join(path);
+                break;
+            case "leave":
+                RemotePlayers.Leave(path);
+                break;
+            case "disconnect":
+                PhotonNetwork.SimulateConnectionLoss();
+                break;
+            case "resume":
+                EngineHost.SendApplicationPause(true);
+                EngineHost.SendApplicationPause(false);
+                break;
             default:
                 throw new ArgumentException("unknown command; " + Program.Usage);
         }
@@ -102,13 +126,16 @@ public static class Game
         return Show();
     }
 
-    /// <summary>The shown object at PATH, or the one shown object whose path ends with PATH.</summary>
+    /// <summary>The shown object at PATH, or the one shown object whose path ends with PATH; PATH#N is the Nth of several (rows, clones).</summary>
     public static T Find<T>(string path) where T : Component
     {
         var go = path == null ? null : GameObject.Find(path);
         if (go == null)
         {
+            int hash = path.LastIndexOf('#'), nth = 0;
+            if (hash > 0 && int.TryParse(path.Substring(hash + 1), out nth)) path = path.Substring(0, hash);
             var matches = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => ("/" + PathOf(t)).EndsWith("/" + path)).ToArray();
+            if (nth > 0) matches = matches.Skip(nth - 1).Take(1).ToArray();
             if (matches.Length > 1) throw new ArgumentException(path + " names " + matches.Length + " objects");
             go = matches.FirstOrDefault()?.gameObject;
         }
@@ -140,7 +167,7 @@ public static class Game
     public static string Show()
     {
         var texts = UnityEngine.Object.FindObjectsOfType<Text>()
-            .Where(t => t.enabled && t.gameObject.activeInHierarchy && !string.IsNullOrWhiteSpace(t.text))
+            .Where(t => t.enabled && t.gameObject.activeInHierarchy && !string.IsNullOrWhiteSpace(t.text) && t.GetComponentsInParent<CanvasGroup>().All(g => g.alpha > 0))
             .Select(t => "  " + PathOf(t.transform) + ": " + t.text.Replace("\n", " | "));
         return "[screen " + Screen + "]\n" + string.Join("\n", texts);
     }

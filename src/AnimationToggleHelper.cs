@@ -25,8 +25,12 @@ public class AnimationToggleHelper : MonoBehaviour
         if(_toggle.isOn)
             _animator.SetBool(IS_OPEN_BOOL_HASH_ID, true);
 
-        // The listener is added on every enable with no matching removal in OnDisable.
         _toggle.onValueChanged.AddListener(OnValueChanged);
+    }
+
+    void OnDisable()
+    {
+        _toggle.onValueChanged.RemoveListener(OnValueChanged);
     }
 
     void OnValueChanged( bool state )

@@ -354,7 +354,7 @@ public class AppSettingsUI : UIScreen
         LogsServiceSubmissionRequest request = new LogsServiceSubmissionRequest();
 
         request.projectCode = "SC";
-        request.serviceURL = "http://203.0.113.10:7777/FSPostService.svc/FSPost/requestlogssubmission";
+        request.serviceURL = GameConstants.DEBUG_MANAGER_LOG_SUBMISSION_URL;
         request.playerId = FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.PlayFabId;
         request.playerDisplayName = FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.PlayerName;
         // For email "a@b" and comment "hi" the body is: "Contact Email:", newline, "a@b", two

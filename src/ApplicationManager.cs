@@ -35,7 +35,7 @@ public class ApplicationManager : FSGSingleton<ApplicationManager>
         get { return _sceneLoad != null && !_sceneLoad.isDone ? _sceneLoad : null; }
     }
 
-    /// <summary>Pausing a race stops game time.</summary>
+    /// <summary>Pausing a race stops game time (Time.timeScale 0).</summary>
     public bool IsPaused
     {
         get { return _isPaused; }
@@ -101,15 +101,43 @@ public class ApplicationManager : FSGSingleton<ApplicationManager>
         RegisterMissingDrivers();
     }
 
+    void OnEnable()
+    {
+        SceneManager.sceneLoaded += OnSceneLoaded;
+    }
+
+    void OnDisable()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+    }
+
     void Start()
     {
-        // InputManager turns both modes off in its Awake: keys on computers, swipes on phones.
-        bool isDesktop = Application.platform != RuntimePlatform.Android && Application.platform != RuntimePlatform.IPhonePlayer;
+        SetInputModes();
+    }
+
+    void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        SetInputModes();
+    }
+
+    /// <summary>
+    /// InputManager turns both modes off in its Awake; once it exists (it may come with a later
+    /// scene) keys are turned on for computers, swipes for phones.
+    /// </summary>
+    void SetInputModes()
+    {
+        bool isPhone = Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer;
         InputManager input = FSGSingleton<InputManager>.Instance;
         if (input != null)
         {
-            input.KeyboardControls = isDesktop;
-            input.SwipeControls = !isDesktop;
+            input.KeyboardControls = !isPhone;
+            input.SwipeControls = isPhone;
+            // The menus open on the bottom bar, which starts shown, so its Show never focuses it.
+            if (input.CurrentActiveInputHandler == null && FSGSingleton<UIManager>.Instance != null)
+            {
+                FSGSingleton<UIManager>.Instance.BottomBarUIInstance.SetFocus(true);
+            }
         }
     }
 

@@ -141,13 +141,15 @@ public class CareerModeManager : MonoBehaviour
         PlayerCareerStatusDataInstance.RaceSeriesIndex = string.Format("{0}", raceIndex);
 
         // Check if finished series or continuing
-        if (raceIndex < CareerModeManager.RACE_COUNT_IN_SERIES - 1)
+        if (raceIndex < CareerModeManager.RACE_COUNT_IN_SERIES)
         {
             CurrentCareerStatus = CareerStatus.InRaces;
         }
         else
         {
             FSGDebug.Log(string.Format("You reached end of current career series. You finished at: {0}", GetMyRankingPosition()));
+            // Taken before the series moves on or resets, so the events below name the series just raced.
+            var finishedSeries = new Dictionary<string, object>() { { PlayerCareerStatusDataInstance.SeriesId.ToString(), PlayerCareerStatusDataInstance.RaceSeriesIndex } };
             // Check results and win. Switching between series etc.
             if (GetMyRankingPosition() == 0)
             {
@@ -183,7 +185,7 @@ public class CareerModeManager : MonoBehaviour
 
                     CurrentCareerStatus = CareerStatus.CompletedSeries;
                     FSGSingleton<ExperienceManager>.Instance.AddPlayerExp(100);
-                    FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.CompletedCareerSeries, new Dictionary<string, object>() { { PlayerCareerStatusDataInstance.SeriesId.ToString(), PlayerCareerStatusDataInstance.RaceSeriesIndex } });
+                    FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.CompletedCareerSeries, finishedSeries);
                 }
             }
             // Didn't win boo - try again. Reset Scores
@@ -202,12 +204,10 @@ public class CareerModeManager : MonoBehaviour
 
                 // Clear out driver scores for the event over
                 PlayerCareerStatusDataInstance.RaceSeriesIndex = "0";
-                // The index is reset to 0 before the failure event is sent, so that event always
-                // reports "0".
                 CareerStagesDataInstance[PlayerCareerStatusDataInstance.SeriesId].ResetScoreData(driverScores);
 
                 CurrentCareerStatus = CareerStatus.FailedSeries;
-                FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.FailedCareerSeries, new Dictionary<string, object>() { { PlayerCareerStatusDataInstance.SeriesId.ToString(), PlayerCareerStatusDataInstance.RaceSeriesIndex } });
+                FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.FailedCareerSeries, finishedSeries);
             }
         }
 
@@ -239,7 +239,7 @@ public class CareerModeManager : MonoBehaviour
         if (!PlayFabClientAPI.IsClientLoggedIn())
         {
             FSGDebug.Log("Playfab not logged in");
-            yield return 0;
+            yield break;
         }
 
         UpdateUserDataRequest updateUserDataRequest = new UpdateUserDataRequest();

@@ -415,6 +415,7 @@ public class CareerUI : UIScreen,
                 // A driver not found in the results keeps their current slot index.
                 int targetPosition = i;
                 string currentDriver = CareerPositionElements[i].DriverNameText.text;
+                if (currentDriver == TORBENIASingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.PlayerName) currentDriver = CareerModeManager.PlayerTag;
                 for (int a = 0; a < currentStageResults.Count; a++)
                 {
                     if (string.Equals(currentDriver, sortedRanking.ElementAt(a).Key))

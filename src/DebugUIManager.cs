@@ -280,7 +280,7 @@ public class DebugUIManager : MonoBehaviour
 		LogsServiceSubmissionRequest logSubmissionRequest = new LogsServiceSubmissionRequest
 		{
 			projectCode = "SC",
-			serviceURL = "http://203.0.113.10:7777/FSPostService.svc/FSPost/requestlogssubmission",
+			serviceURL = GameConstants.DEBUG_MANAGER_LOG_SUBMISSION_URL,
 			playerId = playerPlayFabId,
 			playerDisplayName = playerDisplayName,
 			body = string.Format( "Contact Email:{0}{1}{0}{0}Comment:{0}'{2}'", System.Environment.NewLine, "None", "None" ),

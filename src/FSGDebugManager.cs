@@ -56,11 +56,9 @@ namespace FSG.Log
                 { "logs", FSGDebug.CapturedLog }
             });
             Task<LogsServiceSubmissionResponse> post = Post(request.serviceURL, json);
-            while (!post.IsCompleted)
-            {
-                yield return null;
-            }
-
+            // The player loop here runs faster than real time, so the next frame waits for the
+            // answer (at most the client's timeout): the callbacks come one frame after the post.
+            yield return null;
             LogsServiceSubmissionResponse response = post.Result;
             if (response.success)
             {

@@ -246,12 +246,14 @@ public class FacebookManager : FSGSingleton<FacebookManager>
             FSGDebug.LogErrorFormat("FBLogin Error Response:\n {0}.", result.Error);
             UIManager.Instance.HomeScreenUIInstance.LoginInText.text = string.Format("Failed getting player name. Error: {0}", FSG.Util.EnumHelpers.Description(FSGErrorCode.FB_FailedGettingFBData));
             _onFailed(FSGErrorCode.FB_FailedGettingFBData);
+            State = FBState.Idle;
         }
         else if (!FB.IsLoggedIn)
         {
             FSGDebug.LogErrorFormat("Login cancelled by Player\n {0}", result.Error);
             UIManager.Instance.HomeScreenUIInstance.LoginInText.text = string.Format("Failed getting player name. Error: {0}", FSG.Util.EnumHelpers.Description(FSGErrorCode.FB_FailedGettingFacebookNameNotLoggedIn));
             _onFailed(FSGErrorCode.FB_FailedGettingFacebookNameNotLoggedIn);
+            State = FBState.Idle;
         }
         else
         {
@@ -280,13 +282,12 @@ public class FacebookManager : FSGSingleton<FacebookManager>
         {
             _profilePicture = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.one * 0.5f);
             UIManager.Instance.HomeScreenUIInstance.UpdateProfilePicture(_profilePicture);
-            // Idle is only reached after the picture loads; on failure the state is left as it
-            // was, so new flows stay blocked.
             SetState(FBState.Idle);
         }
         else
         {
             _onFailed(FSGErrorCode.FB_ProfilePictureFailed);
+            State = FBState.Idle;
         }
     }
     #endregion

@@ -24,6 +24,7 @@ public class FilterPasswordElementHandler : FilterElementHandler
 
         // Restores the saved state; this also saves again, since SetToggleState always writes
         // preferences.
+        ToggleInstance.isOn = FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.PrivateRaceFilterState;
         SetToggleState(FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.PrivateRaceFilterState);
     }
 

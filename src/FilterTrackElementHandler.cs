@@ -47,8 +47,7 @@ public class FilterTrackElementHandler : FilterElementHandler
             RefreshVisualsAndSave(filter.State);
         }
  
-        // With no matching entry _trackFilter stays null, and RefreshVisualsAndSave would then
-        // fail on its first line when the toggle changes.
+        // With no matching entry _trackFilter stays null, and the toggle's state is not saved.
         if (_trackFilter == null)
         {
             FSG.Log.FSGDebug.LogWarningFormat("Track filter filter {0} - {1} data will not be saved", name, Track);
@@ -58,7 +57,7 @@ public class FilterTrackElementHandler : FilterElementHandler
     private void RefreshVisualsAndSave(bool state)
     {
         // Must run before the save below so the stored filter list holds the new state.
-        _trackFilter.State = state;
+        if (_trackFilter != null) _trackFilter.State = state;
         TrackText.text = Track.Description();
         OnOffToggleImage.sprite = state ? OffState : OnState;
         FSGSingleton<PlayerPreferencesManager>.Instance.SavePlayerPrefChanges();

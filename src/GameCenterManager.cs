@@ -35,6 +35,8 @@ public class GameCenterManager : MonoBehaviour
 
     void Start()
     {
+        Social.localUser.Authenticate(ProcessAuthentication);
+        StartCoroutine(CheckForGCCallback());
     }
 
     void Update()

@@ -72,10 +72,11 @@ public class LeaderboardManager : FSGSingleton<LeaderboardManager>
 
 	public void GetLeaderboardsData( GameConstants.CarTypes carType, GameConstants.Tracks track, Action<List<LeaderboardBestLapTimeData>> callback, bool targetAtPlayer = false, int resultsToReturn = RESULTS_TO_RETURN )
 	{
-		// When not logged in, the method returns without ever calling the callback.
+		// When not logged in, the callback gets an empty list at once.
 		if ( !PlayFabClientAPI.IsClientLoggedIn() )
 		{
 			FSGDebug.Log( "Playfab not logged in" );
+			callback( new List<LeaderboardBestLapTimeData>() );
 			return;
 		}
 

@@ -258,18 +258,11 @@ public class LoadingScreenUI : UIScreen
         {
             this._MPHandlerInstances[i].Refresh();
 
-            switch (this._MPHandlerInstances[i].State)
-            {
-                case MultiplayerLoadingState.Loaded:
-                    loadedCount++;
-                    break;
-                case MultiplayerLoadingState.Activated:
-                    activatedCount++;
-                    break;
-                case MultiplayerLoadingState.Spawned:
-                    spawnedCount++;
-                    break;
-            }
+            // A player counts for every step it has reached, so a peer already further on is not missed.
+            MultiplayerLoadingState state = this._MPHandlerInstances[i].State;
+            loadedCount += state == MultiplayerLoadingState.Loaded && state <= MultiplayerLoadingState.Spawned ? 1 : 0;
+            activatedCount += state >= MultiplayerLoadingState.Activated && state <= MultiplayerLoadingState.Spawned ? 1 : 0;
+            spawnedCount += state == MultiplayerLoadingState.Spawned ? 1 : 0;
 
             // Once every handler is removed, all the counts below equal zero. The waiting steps
             // then go ahead with nobody left.

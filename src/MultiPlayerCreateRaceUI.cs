@@ -39,8 +39,8 @@ public class MultiPlayerCreateRaceUI : UIScreen
     public Sprite ToggleOffSprite;
     public Toggle PrivateRaceToggle;
     public Image PrivateRaceToggleImage;
-    private string _privateRaceName;
-    private string _privateRacePassword;
+    private string _privateRaceName = string.Empty;
+    private string _privateRacePassword = string.Empty;
 
     private const int MIN_PLAYERS = 2;
     /// <summary>

@@ -29,6 +29,12 @@ public class MultiPlayerLobbyUI : UIScreen
         LobbyElementPrefab.CheckReferenceSet(this);
         ContentParent.CheckReferenceSet(this);
         NoRoomsText.CheckReferenceSet(this);
+
+        // A template row kept in this screen's hierarchy stays hidden; only its copies are shown.
+        if (LobbyElementPrefab != null && LobbyElementPrefab.transform.IsChildOf(transform))
+        {
+            LobbyElementPrefab.gameObject.SetActive(false);
+        }
     }
 
     void OnEnable()

@@ -43,6 +43,12 @@ public class MultiPlayerWaitingRoomUI : UIScreen
         StatusText.CheckReferenceSet(this);
         StartRaceButton.CheckReferenceSet(this);
         LeaveButton.CheckReferenceSet(this);
+
+        // A template row kept in this screen's hierarchy stays hidden; only its copies are shown.
+        if (WaitingRoomElementPrefab != null && WaitingRoomElementPrefab.transform.IsChildOf(transform))
+        {
+            WaitingRoomElementPrefab.gameObject.SetActive(false);
+        }
     }
 
     void OnEnable()

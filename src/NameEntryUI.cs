@@ -154,9 +154,7 @@ public class NameEntryUI : UIScreen
         {
             foreach (FSGDriver driver in TORBENIASingleton<ApplicationManager>.Instance.RegisteredDrivers)
             {
-                // Checks the untrimmed input, so a driver's real name with extra spaces around it
-                // does not match here.
-                if (string.Equals(driver.RealName, newDriverName))
+                if (string.Equals(driver.RealName, _currentPlayerName))
                 {
                     nameInAppropriate = true;
                     break;

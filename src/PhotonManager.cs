@@ -734,6 +734,7 @@ public class PhotonManager : FSGPunSingleton<PhotonManager>
             // The time is up because nobody voted to restart except at maximum 1 person (i.e. us)
             // So we just leave the room
             this.HandleNotEnoughPlayersWarning();
+            return;
         }
 
         if (_wantsToRestart == true)

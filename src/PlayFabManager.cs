@@ -31,6 +31,10 @@ public class PlayFabManager : FSGSingleton<PlayFabManager>
     private string _photonAccount;
 
     public const string DISPLAY_NAME_SUCCESS = "Success";
+    /// <summary>
+    /// Display name sent and not yet answered.
+    /// </summary>
+    private string _pendingDisplayName;
     private const string DISPLAY_NAME_TAKEN = "Name not available";
 
     protected override void Awake()
@@ -130,9 +134,11 @@ public class PlayFabManager : FSGSingleton<PlayFabManager>
     /// </summary>
     public void SetPlayerDisplayName(string playerName, Action<string> onResult = null)
     {
+        _pendingDisplayName = playerName;
         PlayFabClientAPI.UpdateUserTitleDisplayName(new UpdateUserTitleDisplayNameRequest { DisplayName = playerName },
             result =>
             {
+                _pendingDisplayName = null;
                 FSGSingleton<PlayerPreferencesManager>.Instance.SetPlayerName(result.DisplayName);
                 if (onResult != null)
                 {
@@ -141,6 +147,7 @@ public class PlayFabManager : FSGSingleton<PlayFabManager>
             },
             error =>
             {
+                _pendingDisplayName = null;
                 FSGDebug.LogWarningFormat("Setting display name {0} failed: {1}", playerName, error.GenerateErrorReport());
                 if (onResult != null)
                 {
@@ -150,8 +157,9 @@ public class PlayFabManager : FSGSingleton<PlayFabManager>
     }
 
     /// <summary>
-    /// The name on the server wins. An account without one takes the local name; if another player
-    /// already has that name, a new temporary name is made and used instead.
+    /// The name on the server wins. An account without one takes the name already on its way (the
+    /// Facebook first name) or else the local name; if another player already has that name, a new
+    /// temporary name is made and used instead.
     /// </summary>
     private void SyncDisplayName(GetAccountInfoResult result)
     {
@@ -160,6 +168,10 @@ public class PlayFabManager : FSGSingleton<PlayFabManager>
         if (!string.IsNullOrEmpty(serverName))
         {
             prefsManager.SetPlayerName(serverName);
+            return;
+        }
+        if (_pendingDisplayName != null)
+        {
             return;
         }
 

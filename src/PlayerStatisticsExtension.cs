@@ -63,6 +63,15 @@ public static class PlayerStatisticsExtension
             localTrackData.Merge(serverTrackData);
         }
 
+        for (int i = 0; i < localCopy.DriversUsed.Count; i++)
+        {
+            PlayerStatistics.DriversPlayedCountData serverDriverData = localCopy.DriversUsed[i].GetMatchingData(i, serverCopy.DriversUsed);
+            if (serverDriverData != null)
+            {
+                localCopy.DriversUsed[i].Merge(serverDriverData);
+            }
+        }
+
         // Minutes played and XP only grow, so the higher value is taken as the newer one.
         localCopy.MinutesPlayed = Mathf.Max(localCopy.MinutesPlayed, serverCopy.MinutesPlayed);
         localCopy.CurrentPlayerExp = Mathf.Max(localCopy.CurrentPlayerExp, serverCopy.CurrentPlayerExp);
@@ -76,18 +85,19 @@ public static class PlayerStatisticsExtension
         localData.OtherPlacements = Mathf.Max(localData.OtherPlacements, serverData.OtherPlacements);
     }
     /// <summary>
-    /// A best time of 0 means no time was recorded, so a server value of 0 never replaces a real
-    /// local time. Otherwise the lower, faster time wins.
+    /// A best time of 0 means no time was recorded: a server 0 never replaces a real local time,
+    /// and a real server time replaces a local 0. Otherwise the lower, faster time wins.
     /// </summary>
     static void Merge(this PlayerStatistics.TrackCarPlayedData localData, PlayerStatistics.TrackCarPlayedData serverData)
     {
-        if (serverData.BestTime != 0 && localData.BestTime > serverData.BestTime)
+        if (serverData.BestTime != 0 && (localData.BestTime == 0 || localData.BestTime > serverData.BestTime))
         {
             localData.BestTime = serverData.BestTime;
         }
 
         localData.SoloGamesPlayed = Mathf.Max(localData.SoloGamesPlayed, serverData.SoloGamesPlayed);
         localData.AIGamesPlayed = Mathf.Max(localData.AIGamesPlayed, serverData.AIGamesPlayed);
+        localData.MpGamesPlayed = Mathf.Max(localData.MpGamesPlayed, serverData.MpGamesPlayed);
         localData.LapsCompleted = Mathf.Max(localData.LapsCompleted, serverData.LapsCompleted);
 
         Merge(localData.SinglePlayer, serverData.SinglePlayer);
@@ -133,9 +143,6 @@ public static class PlayerStatisticsExtension
     /// </summary>
     static PlayerStatistics.DriversPlayedCountData GetMatchingData(this PlayerStatistics.DriversPlayedCountData localData, int localDataIndex, List<PlayerStatistics.DriversPlayedCountData> serverTrackData)
     {
-        FSGDebug.LogFormat("1: {0}.", localData == null);
-        FSGDebug.LogFormat("2: {0}.", localDataIndex);
-        FSGDebug.LogFormat("3: {0}.", serverTrackData.Count);
         if (serverTrackData.Count > localDataIndex && localData.Driver == serverTrackData[localDataIndex].Driver)
         {
             return serverTrackData[localDataIndex];

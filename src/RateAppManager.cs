@@ -96,6 +96,7 @@ public class RateAppManager : FSGSingleton<RateAppManager>
         }
         else
         {
+            _showRateMessageWhenPossible = false;
             FSGDebug.LogFormat(
                 "Not showing review as races completed count is {0} and force is {1}.",
                 FSGSingleton<PlayerStatisticsManager>.Instance.GetRacesComplete(true, true, true, false, GameConstants.CarTypes.MidgetCar, false, GameConstants.Tracks.AtomicSpeedway),

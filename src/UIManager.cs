@@ -490,9 +490,7 @@ public class UIManager : FSGSingleton<UIManager>
                 return glow ? NightTimeGlowSprite : NightTimeSprite;
         }
 
-        // The warning prints the last played track's day/night preference, not the dayTime
-        // argument passed in.
-        FSGDebug.LogWarningFormat("No day time sprite for {0}", PlayerPreferencesManager.Instance.Prefs.Tracks.LastPlayedTrackDayNight);
+        FSGDebug.LogWarningFormat("No day time sprite for {0}", dayTime);
 
         return DayTimeSprite;
     }

@@ -47,18 +47,33 @@ namespace Facebook.Unity {
         public AccessToken AccessToken { get; internal set; }
     }
 
-    /// <summary>Callbacks arrive on a later frame. The session is not kept across runs.</summary>
+    /// <summary>Callbacks arrive on a later frame. As the SDK's own cache does, the session is kept (in a file under
+    /// persistentDataPath) and Init signs it back in while unexpired.</summary>
     public static class FB {
-        /// <summary>Host settings: the local user the stand-in signs in, and whether sign-in fails.</summary>
+        /// <summary>Host settings: the local user the stand-in signs in, and whether sign-in or the Graph API fails.</summary>
         public static string UserFirstName = "Alex", UserId = "10001";
-        public static bool FailLogin;
+        public static bool FailLogin, FailGraph;
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null) {
-            Timing.NextFrame(() => { IsInitialized = true; if (onInitComplete != null) onInitComplete(); });
+            Timing.NextFrame(() => {
+                IsInitialized = true;
+                if (File.Exists(SessionPath)) {
+                    JObject s = JObject.Parse(File.ReadAllText(SessionPath));
+                    DateTime expires = DateTimeOffset.FromUnixTimeSeconds((long)s[LoginResult.ExpirationTimestampKey]).LocalDateTime;
+                    if (expires > DateTime.Now) AccessToken.CurrentAccessToken = new AccessToken((string)s[LoginResult.AccessTokenKey],
+                        (string)s[LoginResult.UserIdKey], expires, s[LoginResult.PermissionsKey].ToObject<List<string>>(), null);
+                }
+                if (onInitComplete != null) onInitComplete();
+            });
         }
+
+        /// <summary>Host hook: a fresh process (not initialised, signed out of the running SDK) with the default settings.</summary>
+        public static void ResetStandIn() { IsInitialized = FailLogin = FailGraph = false; AccessToken.CurrentAccessToken = null; UserFirstName = "Alex"; UserId = "10001"; }
+
+        static string SessionPath { get { return Path.Combine(Application.persistentDataPath ?? "", "FacebookSession.json"); } }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null) {
             Timing.NextFrame(() => {
@@ -75,18 +90,20 @@ namespace Facebook.Unity {
                     result.RawResult = JsonConvert.SerializeObject(new Dictionary<string, object> {
                         { LoginResult.AccessTokenKey, result.AccessToken.TokenString }, { LoginResult.UserIdKey, UserId },
                         { LoginResult.ExpirationTimestampKey, new DateTimeOffset(expires).ToUnixTimeSeconds() }, { LoginResult.PermissionsKey, perms } });
+                    File.WriteAllText(SessionPath, result.RawResult);
                 }
                 if (callback != null) callback(result);
             });
         }
 
-        public static void LogOut() { AccessToken.CurrentAccessToken = null; }
+        public static void LogOut() { AccessToken.CurrentAccessToken = null; File.Delete(SessionPath); }
 
         /// <summary>Answers "me?..." for the logged-in user with id, first_name and picture.data.url (a blank PNG file).</summary>
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback) {
             Timing.NextFrame(() => {
                 var result = new ResultBase();
                 if (!IsLoggedIn) result.Error = "An active access token must be used to query information about the current user.";
+                else if (FailGraph) result.Error = "The Graph API is unavailable";
                 else if (!query.StartsWith("me")) result.Error = "Unsupported query: " + query;
                 else result.RawResult = JsonConvert.SerializeObject(new { id = UserId, first_name = UserFirstName, picture = new { data = new { url = Picture() } } });
                 if (result.Error != null) result.RawResult = JsonConvert.SerializeObject(new { error = new { message = result.Error } });

@@ -265,6 +265,7 @@ public static class PhotonNetwork {
         GameObject go;
         try { go = Object.Instantiate(prefab, position, rotation); }
         finally { foreach (var v in views) v.ownerId = v.viewID = 0; }
+        go.SetActive(true);   // registered prefabs are kept as inactive templates
         s_spawned.AddRange(go.GetComponentsInChildren<PhotonView>(true));
         return go;
     }

@@ -143,13 +143,18 @@ namespace UnityEngine {
         public string url { get; }
         public string error { get; private set; }
         public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
+        /// <summary>Host setting: no outside network; other than file:// URLs, requests fail at once.</summary>
+        public static bool Offline;
+
+        readonly int _frame = Time.frameCount;   // like Unity's, a request is never done in the frame that made it
 
         public WWW(string url) {
             this.url = url;
+            _task = Task.CompletedTask;
             if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) {
                 try { _bytes = File.ReadAllBytes(new Uri(url).LocalPath); } catch (Exception e) { error = e.Message; }
-                _task = Task.CompletedTask;
-            } else _task = Fetch();
+            } else if (Offline) error = "Cannot resolve destination host";
+            else _task = Fetch();
         }
         async Task Fetch() {
             try {
@@ -160,7 +165,7 @@ namespace UnityEngine {
                 if (!resp.IsSuccessStatusCode) error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
             } catch (Exception e) { error = e.Message; }
         }
-        public bool isDone => _task.IsCompleted;
+        public bool isDone => _task.IsCompleted && Time.frameCount > _frame;
         public float progress => isDone ? 1f : 0f;
         public override bool keepWaiting => !isDone;
         public byte[] bytes { get { _task.Wait(); return _bytes; } }

@@ -56,8 +56,8 @@ namespace UnityEngine {
 
         // Steps frames until `seconds` of game time have passed.
         public static void Run(float seconds) {
-            float end = Time.time + seconds - FrameTime * 0.001f;
-            do Step(); while (Time.time < end);
+            float end = Time.unscaledTime + seconds - FrameTime * 0.001f;
+            do Step(); while (Time.unscaledTime < end);
         }
 
         public static void SendApplicationPause(bool paused) => Broadcast("OnApplicationPause", paused);
@@ -79,6 +79,7 @@ namespace UnityEngine {
             Input.ResetAll();
             Analytics.Analytics.Events.Clear();
             Social.ResetAll();
+            PlayFab.PlayFabClientAPI.ResetStandIn(); Facebook.Unity.FB.ResetStandIn();   // the service sessions of the old process
             ExceptionCount = 0;
             LastException = null;
         }

@@ -62,7 +62,7 @@ namespace UnityEngine.SocialPlatforms {
 }
 
 namespace UnityEngine {
-    // A plain Game Center stand-in: sign-in succeeds on a later frame; scores are recorded.
+    // A plain Game Center stand-in: sign-in answers on a later frame, and succeeds only on an iPhone (Game Center is Apple's); scores are recorded.
     public static class Social {
         public class LocalUser : ILocalUser {
             public string userName { get; set; } = "Player";
@@ -77,7 +77,7 @@ namespace UnityEngine {
             public void Authenticate(Action<bool, string> callback) {
                 var runner = new GameObject("SocialRunner").AddComponent<SocialRunner>();
                 Object.DontDestroyOnLoad(runner.gameObject);
-                runner.then = () => { authenticated = true; callback?.Invoke(true, null); };
+                runner.then = () => { authenticated = Application.platform == RuntimePlatform.IPhonePlayer; callback?.Invoke(authenticated, authenticated ? null : "Game Center is not available"); };
             }
         }
         internal class SocialRunner : MonoBehaviour {
