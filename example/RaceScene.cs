@@ -49,6 +49,12 @@ public static class RaceScene
                 slider.gameObject.AddComponent<CanvasGroup>();
                 slider.handleRect = (RectTransform)Inspector.Make("Handle", slider.transform).transform;
             }
+            // Each slider holds its label (and its step button), so a slider hidden in a race takes them along.
+            foreach (var (part, slider) in new (Component, Slider)[] { (ui.NumberOfLapsText, ui.LapsSlider), (ui.AILevelSliderText, ui.AILevelSlider),
+                (ui.AILevelButton, ui.AILevelSlider), (ui.AIQuantitySliderText, ui.AIQuantitySlider), (ui.AIQuantityButton, ui.AIQuantitySlider),
+                (ui.TiltSensitivitySliderText, ui.TiltSensitivitySlider), (ui.ArrowSensitivitySliderText, ui.ArrowSensitivitySlider),
+                (ui.SteeringSensitivitySliderText, ui.SteeringSensitivitySlider) })
+                part.transform.SetParent(slider.transform);
             foreach (var (slider, max) in new[] { (ui.AILevelSlider, GameConstants.AIDIFFICULTY_LENGTH - 1), (ui.AIQuantitySlider, GameConstants.NUMBER_OF_AI_CARS) })
             {
                 slider.wholeNumbers = true;

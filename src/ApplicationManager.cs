@@ -226,7 +226,7 @@ public class ApplicationManager : FSGSingleton<ApplicationManager>
         GameConstants.CarTypes car = prefs.Cars.LastPlayedCarType;
         GameConstants.RaceType mode = prefs.Settings.LastRaceMode;
 
-        // SetTimeTrack alone does not update trackToRace, so the loader is refreshed here.
+        // Copied from the prefs, whichever screen or flow set them.
         IRDSLoader.selectedCar = car.ToString();
         IRDSLoader.laps = prefs.Settings.LastLapsCount;
         IRDSLoader.trackToRace = $"{prefs.Tracks.LastPlayedTrack}{prefs.Tracks.LastPlayedTrackDayNight}";

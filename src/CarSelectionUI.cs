@@ -222,9 +222,8 @@ public class CarSelectionUI : UIScreen, InputManager.IInputHandler
         int currentIndex;
         this.GetCurrentDriverInfo(out currentIndex, out driversList);
 
-        // Wraps from the first driver to the last. If the current driver is not in the list, the
-        // index is -1, and then the next skin is index 0.
-        if (currentIndex == 0)
+        // Wraps from the first driver to the last, as does a driver not in the list (index -1).
+        if (currentIndex <= 0)
         {
             prevCarDriverIndex = driversList.Length - 1;
         }

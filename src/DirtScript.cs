@@ -251,7 +251,7 @@ public class DirtScript : MonoBehaviour
 				_dirtOnScreen.Remove( itemsToClear[i] );
 			}
 
-			yield return TIME_PER_DIRT_CLEAN_STEP;
+			yield return Timing.WaitForSeconds( TIME_PER_DIRT_CLEAN_STEP );
 		}
 	}
 

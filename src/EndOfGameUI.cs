@@ -458,10 +458,8 @@ public class EndOfGameUI : UIScreen
 
         for (int racePosition = 0; racePosition < countOfResultsToShow; racePosition++)
         {
-            // The player's row takes the lap time of the driver at that row's index, not
-            // necessarily the player's own lap time.
             if (playerUIPosition == racePosition)
-                SinglePlayerResultElements[racePosition].SetValues(PlayerRaceResultBg, playerFinishPosition + 1, FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.PlayerName, raceDrivers[racePosition].fastestLapTime);
+                SinglePlayerResultElements[racePosition].SetValues(PlayerRaceResultBg, playerFinishPosition + 1, FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.PlayerName, raceDrivers[playerFinishPosition].fastestLapTime);
             else
                 SinglePlayerResultElements[racePosition].SetValues(DefaultRaceResultBg, racePosition + 1, GameConstants.GetDriverData(raceDrivers[racePosition].GetDriverName()).RealName, raceDrivers[racePosition].fastestLapTime);
 

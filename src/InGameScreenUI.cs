@@ -378,9 +378,8 @@ public class InGameScreenUI : UIScreen {
                 InGamePositionElements[i].SetValues(i + 1, driverName);
             } else {
                 // Maps card i to grid slot counted from the end, e.g. 10 racers with 8 cards puts
-                // card 3 on slot 5, shown as 6th; this relies on InGamePositionElements.Length,
-                // not cardsMax.
-                var gridPos = playerCount - (InGamePositionElements.Length - i);
+                // card 3 on slot 5, shown as 6th.
+                var gridPos = playerCount - (activeEntries - i);
                 var driverName = isMultiplayer ? "-" : RaceHelpers.GetDriverOnGridPos(gridPos);
                 InGamePositionElements[i].SetValues(gridPos + 1, driverName);
 

@@ -260,7 +260,7 @@ public class LoadingScreenUI : UIScreen
 
             // A player counts for every step it has reached, so a peer already further on is not missed.
             MultiplayerLoadingState state = this._MPHandlerInstances[i].State;
-            loadedCount += state == MultiplayerLoadingState.Loaded && state <= MultiplayerLoadingState.Spawned ? 1 : 0;
+            loadedCount += state >= MultiplayerLoadingState.Loaded && state <= MultiplayerLoadingState.Spawned ? 1 : 0;
             activatedCount += state >= MultiplayerLoadingState.Activated && state <= MultiplayerLoadingState.Spawned ? 1 : 0;
             spawnedCount += state == MultiplayerLoadingState.Spawned ? 1 : 0;
 

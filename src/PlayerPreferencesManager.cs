@@ -130,8 +130,7 @@ public class PlayerPreferencesManager : TORBENIASingleton<PlayerPreferencesManag
 
     public void SetLastPlayedTrack(GameConstants.Tracks track)
     {
-        // The loader's track name combines the track with the current day/night value. Calling
-        // SetTimeTrack afterwards does not update this name.
+        // The loader's track name combines the track with the current day/night value.
         TORBENIASingleton<ApplicationManager>.Instance.IRDSLoader.trackToRace = $"{track}{Prefs.Tracks.LastPlayedTrackDayNight}";
         Prefs.Tracks.LastPlayedTrack = track;
         SavePlayerPrefChanges();
@@ -139,6 +138,7 @@ public class PlayerPreferencesManager : TORBENIASingleton<PlayerPreferencesManag
 
     public void SetTimeTrack(GameConstants.DayNight time)
     {
+        TORBENIASingleton<ApplicationManager>.Instance.IRDSLoader.trackToRace = $"{Prefs.Tracks.LastPlayedTrack}{time}";
         Prefs.Tracks.LastPlayedTrackDayNight = time;
         SavePlayerPrefChanges();
     }

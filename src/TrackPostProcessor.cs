@@ -84,7 +84,7 @@ public class TrackPostProcessor : MonoBehaviour
 		{
 			// Probe textures are loaded from the same folder as the lightmaps; all loads finish
 			// before the lightmaps or probes are assigned.
-			newReflectionProbTextures[i] = Resources.Load(string.Format("Lightmaps/{0}/{1}", trackName, _allReflectionProbes[i].bakedTexture.name)) as Texture2D; 
+			newReflectionProbTextures[i] = Resources.Load(string.Format("Lightmaps/{0}/{1}", trackName, _allReflectionProbes[i].bakedTexture.name)) as Texture; 
 		}
 
 		LightmapSettings.lightmaps = newLightmapDataArray;

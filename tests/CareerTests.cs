@@ -40,16 +40,19 @@ public class CareerTests : GameTest, IDisposable
     {
         Run("click NextCareerRaceButton");
         for (int i = 0; i < 400 && (Game.Screen != Screen.InGame || IRDSStatistics.CurrentCar == null); i++) EngineHost.Step();
-        Assert.Equal(GameConstants.CareerStage[int.Parse(Manager.PlayerCareerStatusDataInstance.RaceSeriesIndex) % 6].ToString(), SceneManager.GetActiveScene().name);
+        Assert.Equal(GameConstants.CareerStage[int.Parse(Manager.PlayerCareerStatusDataInstance.RaceSeriesIndex) % GameConstants.CareerStage.Length].ToString(), SceneManager.GetActiveScene().name);
         if (playerLapTime > 0) IRDSStatistics.CurrentCar.lapTime = playerLapTime;
         for (int i = 0; i < 2000 && Game.Screen != Screen.EndOfGameCareer; i++) EngineHost.Step();
         Assert.Equal(Screen.EndOfGameCareer, Game.Screen);
     }
 
-    /// <summary>The other 11 races of the series, through the entry point the race end calls (the race scene is still loaded).</summary>
+    /// <summary>The other 11 races of the series, through the entry point the race end calls (the race scene is still
+    /// loaded), on a phone so that the analytics events are recorded.</summary>
     static void FeedElevenRaces()
     {
+        Application.platform = RuntimePlatform.Android;
         for (int i = 0; i < 11; i++) Manager.UpdateResultsForRace();
+        Application.platform = RuntimePlatform.LinuxPlayer;
     }
 
     /// <summary>Writes career records to the player's PlayFab user data, as an earlier session would have.</summary>
@@ -102,9 +105,7 @@ public class CareerTests : GameTest, IDisposable
         OpenCareer();
         RaceToResults();
         int xp = ExperienceManager.Instance.CurrentExp;
-        Application.platform = RuntimePlatform.Android;
         FeedElevenRaces();
-        Application.platform = RuntimePlatform.LinuxPlayer;
         Assert.Equal(xp + 100, ExperienceManager.Instance.CurrentExp);
         var completed = UnityEngine.Analytics.Analytics.Events.Single(e => e.Key == AnalyticsConstants.CompletedCareerSeries).Value;
         Assert.Equal("12", completed[Series.MidgetCarEasy.ToString()]);
@@ -132,9 +133,7 @@ public class CareerTests : GameTest, IDisposable
         StartToHome();
         OpenCareer();
         RaceToResults(3 * IRDSStatistics.BaseLapTime);
-        Application.platform = RuntimePlatform.Android;
         FeedElevenRaces();
-        Application.platform = RuntimePlatform.LinuxPlayer;
         var failed = UnityEngine.Analytics.Analytics.Events.Single(e => e.Key == AnalyticsConstants.FailedCareerSeries).Value;
         Assert.Equal("12", failed[Series.MidgetCarEasy.ToString()]);
 
