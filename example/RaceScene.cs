@@ -61,6 +61,13 @@ public static class RaceScene
                 slider.maxValue = max;
             }
         });
+        // Each results layout holds its rows, so only the race mode's rows show.
+        Add<EndOfGameUI>(ui =>
+        {
+            foreach (var (rows, layout) in new (Component[], GameObject)[] { (ui.HotLapsResultElements, ui.HotLapsEndOfRaceBgGo),
+                (ui.SinglePlayerResultElements, ui.SinglePlayerEndOfRaceBgGo), (ui.MultiPlayerResultElements, ui.MultiPlayerEndOfRaceBgGo) })
+                foreach (var row in rows) row.transform.SetParent(layout.transform);
+        });
         // The HUD's position cards: a background image and an outlined name.
         Inspector.Companions[typeof(InGamePositionElement)] = new[] { typeof(Image) };
         Add<InGamePositionElement>(card => card.DriverNameText.gameObject.AddComponent<Outline>());

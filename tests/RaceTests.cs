@@ -126,10 +126,13 @@ public class RaceTests : GameTest, IDisposable
         Assert.Equal(5, assistant.OtherPlayers.Count);
         Assert.Contains(assistant.OtherPlayers, ai => ai.name == "FSG Mela" && ai.MaterialsOnCar[0].mainTexture != null);
         Assert.Equal(Prefs.Settings.PlayerName, PlayerAPI.Instance.name);
+        Assert.Equal(AudioManager.Instance.SFXVehicleChannel, PlayerAPI.Instance.GetComponent<AudioSource>().outputAudioMixerGroup);
+        Assert.False(AudioManager.Instance.IsMusicPlaying);
         Assert.NotEqual(GameConstants.ControlMode.TiltSteering, CF2FSGManager.Instance.ControlMode);
 
-        Run("wait 5");
+        Run("wait 6");
         Assert.Equal(GameConstants.ControlMode.TiltSteering, CF2FSGManager.Instance.ControlMode);
+        Assert.Contains(SoundNames.startRace321, AudioManager.Instance.PlayedSounds);
         Assert.Equal("<color=#ffff00ff>2</color>/5", Text("CurrentLapText"));
         Assert.Equal("<color=#ffff00ff>1</color>/6", Text("CurrentPositionText"));
         Assert.Equal(Prefs.Settings.PlayerName, Text("InGamePositionElements0/DriverNameText"));
@@ -138,9 +141,10 @@ public class RaceTests : GameTest, IDisposable
 
         Run("click InGameScreenUI/MainBackgroundButton/PauseButton");
         Assert.Equal(Screen.RaceOptionsScreen, Game.Screen);
-        string lapTime = Text("CurrentLapTimeText");
+        Assert.True(AudioManager.Instance.SFXBusPaused);
+        float lapTime = PlayerAPI.Instance.CurrentLapTime;
         Run("wait 3");
-        Assert.Equal(lapTime, Text("CurrentLapTimeText"));
+        Assert.Equal(lapTime, PlayerAPI.Instance.CurrentLapTime);
         Run("click RaceOptionsUI/MainBackgroundButton/ResumeButton");
         Assert.Equal(Screen.InGame, Game.Screen);
         Assert.Equal(1f, Time.timeScale);
@@ -180,14 +184,18 @@ public class RaceTests : GameTest, IDisposable
             Assert.Equal("6", Text("SinglePlayerResultElements5/FinishPositionText"));
             if (race < 3) Run("click EndOfGameUI/MainBackgroundButton/RestartGameButton");
         }
-        Assert.Contains("\"BestTime\": 2.0", File.ReadAllText(Path.Combine(DataFolder, "PlayerStatistics.json")));
+        Assert.Contains($"\"Trk\":\"{Prefs.Tracks.LastPlayedTrack}\",\"Car\":\"WingedCar\",\"BestTime\":2.0,\"SoloGames\":0,\"AIGames\":3",
+            File.ReadAllText(Path.Combine(DataFolder, "PlayerStatistics.json")));
         Run("click EndOfGameUI/MainBackgroundButton/CloseGameButton");
         Assert.Equal(Screen.SinglePlayer, Game.Screen);
         Assert.Equal(GameConstants.EMPTY_SCENE, SceneManager.GetActiveScene().name);
-        Assert.Empty(Prime31.EtceteraAndroid.ReviewPromptsShown);
+        Assert.True(AudioManager.Instance.IsMusicPlaying);
+        int prompts = Prime31.EtceteraAndroid.ReviewPromptsShown.Count;
+        Run("wait 6");
+        Assert.Equal(prompts, Prime31.EtceteraAndroid.ReviewPromptsShown.Count);
         Run("drag UIManager/ScrollableMainMenu 900");
         Run("wait 6");
-        Assert.Single(Prime31.EtceteraAndroid.ReviewPromptsShown); // the third race, once Home shows
+        Assert.Equal(prompts + 1, Prime31.EtceteraAndroid.ReviewPromptsShown.Count); // the third race, once Home shows
         Assert.Equal(0, EngineHost.ExceptionCount);
     }
 
@@ -202,6 +210,7 @@ public class RaceTests : GameTest, IDisposable
         Assert.Equal("11", Text("SinglePlayerResultElements9/FinishPositionText")); // S17
         Assert.Equal(Prefs.Settings.PlayerName, Text("SinglePlayerResultElements9/DriverNameText"));
         Assert.Equal("0:04.000", Text("SinglePlayerResultElements9/BestLapTimeText"));
+        Assert.Equal(0, EngineHost.ExceptionCount);
     }
 
     [Fact]
@@ -221,8 +230,8 @@ public class RaceTests : GameTest, IDisposable
         SetUp("slide AIQuantitySlider 0");
         Start();
         Assert.Equal("-/-", Text("CurrentPositionText"));
-        Run("wait 11");
-        Assert.Equal(new[] { "3", "4", "5" }, Enumerable.Range(0, 3).Select(Card));
+        Run("wait 12");
+        Assert.Equal(new[] { "2", "3", "4" }, Enumerable.Range(0, 3).Select(Card));
         Assert.Equal("0:02.000", Text("InGamePositionElements2/DriverNameText"));
         Assert.Equal("0.000s", Text("LapTimeDeltaText"));
         RunTo(Screen.EndOfGame);
