@@ -71,7 +71,7 @@ public static class Inspector
 
     static bool IsSerialized(FieldInfo field)
     {
-        if (field.IsStatic || field.IsInitOnly || field.IsLiteral || field.IsNotSerialized) return false;
+        if (field.IsStatic || field.IsInitOnly || field.IsLiteral || field.IsDefined(typeof(NonSerializedAttribute))) return false;
         return field.IsPublic || field.GetCustomAttribute<SerializeField>() != null;
     }
 

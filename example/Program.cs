@@ -99,8 +99,7 @@ public static class Game
                 Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), path, true));
                 break;
             case "wait":
-                EngineHost.Run(float.Parse(path, CultureInfo.InvariantCulture));
-                return Show();
+                return Wait(float.Parse(path, CultureInfo.InvariantCulture));
             case "show":
                 return Show();
             case "room":
@@ -162,6 +161,24 @@ public static class Game
     }
 
     public static UIManager.UIScreen Screen => UIManager.Instance == null ? UIManager.UIScreen.None : UIManager.Instance.CurrentUIScreen;
+
+    /// <summary>Runs the game; while a loading screen shows, its texts are printed each second as they change.</summary>
+    static string Wait(float seconds)
+    {
+        var progress = new System.Text.StringBuilder();
+        string last = null;
+        for (float left = seconds; left > 0; left -= 1)
+        {
+            if (Screen == UIManager.UIScreen.None || Screen == UIManager.UIScreen.LoadingScreen)
+            {
+                string now = Show();
+                if (now != last) progress.AppendLine(now);
+                last = now;
+            }
+            EngineHost.Run(Math.Min(1, left));
+        }
+        return progress + Show();
+    }
 
     /// <summary>The current screen and every text now shown, with its object's path.</summary>
     public static string Show()
