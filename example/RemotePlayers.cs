@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
 using FSG.Util;
@@ -10,11 +11,14 @@ using LR = LoadingScreenUI.MultiplayerLoadingState;
 /// host hooks, and played plainly as the game server would see them: a remote player is ready at once,
 /// takes each loading step when the local player takes it, spawns its car on its grid place when the
 /// local car spawns, lets IRDS drive it (streaming its pose here) and sends its end-of-race message as
-/// it finishes, and votes to restart when the local player does.
+/// it finishes, and votes to restart when the local player does. When the room's master is one of
+/// them, it plays the host's part too, through the RPCs a host's client sends.
 /// </summary>
 public class RemotePlayers : MonoBehaviour
 {
     static RemotePlayers s_instance;
+    static readonly List<int> s_finished = new List<int>();
+    static string s_sent;
 
     /// <summary>room TRACK CAR TIME LAPS PLAYERS [NAME PASSWORD]: another player's room in the lobby.</summary>
     public static void AddRoom(string args)
@@ -56,6 +60,7 @@ public class RemotePlayers : MonoBehaviour
         var go = new GameObject(nameof(RemotePlayers));
         DontDestroyOnLoad(go);
         s_instance = go.AddComponent<RemotePlayers>();
+        PhotonView.Sent = (view, rpc) => { if (rpc == "EndOfGameMessage_RPC" && !PhotonNetwork.isMasterClient) HostFinished(PhotonNetwork.player); };
     }
 
     void Update()
@@ -91,7 +96,42 @@ public class RemotePlayers : MonoBehaviour
             else if (car != null && theirs == LR.Spawned) Drive(p, car);
             if (changes.Count > 0) PhotonNetwork.SetRemotePlayerProperties(p, changes);
         }
+        if (!PhotonNetwork.isMasterClient) Host(PhotonNetwork.playerList);
     }
+
+    /// <summary>The remote master starts the race once every player is ready, then spawns and starts it as each step is reached by all, and restarts it once all voted.</summary>
+    static void Host(PhotonPlayer[] players)
+    {
+        Func<LR, bool> allAt = step => players.All(p => (LR)Convert.ToInt32(p.CustomProperties[PhotonManager.LOADING_READY_KEY] ?? 0) == step);
+        if (PhotonManager.Instance.GetCurrentRaceRoom().Status == FSGRaceRoom.State.WaitingRoom && players.All(p => Equals(p.CustomProperties[PhotonManager.READY_CHECK_KEY], true)))
+        {
+            PhotonNetwork.room.SetCustomProperties(new Hashtable { { PhotonManager.STATUS_KEY, FSGRaceRoom.State.Ingame } });
+            Send("StartRace_RPC", players.Select(p => p.ID).OrderBy(id => id).ToList().IntListToBytes());
+        }
+        else if (allAt(LR.Activated) && s_sent != "SpawnCar_RPC") Send("SpawnCar_RPC");
+        else if (allAt(LR.Spawned) && s_sent == "SpawnCar_RPC")
+        {
+            s_finished.Clear();
+            Send("IRDSStartRace_RPC");
+        }
+        else if (players.All(p => Equals(p.CustomProperties[PhotonManager.WANTS_TO_RESTART_KEY], true)) && s_sent == "IRDSStartRace_RPC") Send("RestartGameFlowTrigger_RPC");
+    }
+
+    /// <summary>The remote master's handling of EndOfGameMessage_RPC: the finished players' ids go to every client.</summary>
+    static void HostFinished(PhotonPlayer player)
+    {
+        s_finished.Add(player.ID);
+        PhotonManager.Instance.photonView.ReceiveRPC(Master, "BroadcastEndOfGameMessageResult_RPC", s_finished.IntListToBytes());
+    }
+
+    /// <summary>A step of the race's flow from the remote master; each is sent once.</summary>
+    static void Send(string rpc, params object[] args)
+    {
+        s_sent = rpc;
+        PhotonManager.Instance.photonView.ReceiveRPC(Master, rpc, args);
+    }
+
+    static PhotonPlayer Master => PhotonNetwork.playerList.First(p => p.IsMasterClient);
 
     /// <summary>Streams the car's pose as its owner's client sends it (round the lap IRDS counts for it), and reports its finish once.</summary>
     static void Drive(PhotonPlayer p, PhotonView car)
@@ -102,7 +142,8 @@ public class RemotePlayers : MonoBehaviour
         {
             if (p.CustomProperties[PhotonManager.BEST_LAP_TIME_KEY] != null) return;
             PhotonNetwork.SetRemotePlayerProperties(p, new Hashtable { { PhotonManager.BEST_LAP_TIME_KEY, ai.GetFastestLapTime() } });
-            PhotonManager.Instance.photonView.ReceiveRPC(p, "EndOfGameMessage_RPC");
+            if (PhotonNetwork.isMasterClient) PhotonManager.Instance.photonView.ReceiveRPC(p, "EndOfGameMessage_RPC");
+            else HostFinished(p);
             return;
         }
         float a = 2f * Mathf.PI * (ai.GetLap() + ai.GetCurrentLapTime() / ai.lapTime), r = 50f + 3f * (ai.myGridPosition % 3);

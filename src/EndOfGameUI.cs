@@ -506,6 +506,7 @@ public class EndOfGameUI : UIScreen
             _mpFinishedPlayers.Clear();
 
         _isRestartTimerRunning = false;
+        ShowNotEnoughPlayers(false);
         foreach (var multiPlayerResult in MultiPlayerResultElements)
         {
             multiPlayerResult.gameObject.SetActive(false);

@@ -260,5 +260,39 @@ public class MultiplayerTests : GameTest
         Assert.False(PhotonNetwork.inRoom);
         Run("click CloseGameButton");
         Assert.Equal(UIManager.UIScreen.MultiPlayerLobby, Game.Screen);
+
+        // The next race's results open without the old warning.
+        Run("toggle CreateTab");
+        Run("click CreateRoomButton");
+        Run("player Carl");
+        Run("click ReadyCheckButton#1");
+        Run("click " + StartRace);
+        RunUntil(UIManager.UIScreen.EndOfGame);
+        Assert.DoesNotContain("NOT ENOUGH PLAYERS", Run("wait 5"));
+    }
+
+    [Fact]
+    public void AJoinerRacesTheRemoteHostsRaceToTheResultsAndTheRestart()
+    {
+        ToLobby();
+        Run("room DTM MidgetCar Night 2 2");
+        Run("wait 2");
+        Run("click JoinRoomButton");
+        Assert.False(PhotonNetwork.isMasterClient);
+        Run("click ReadyCheckButton#3");
+        RunUntil(UIManager.UIScreen.InGame, 30);
+        Assert.NotNull(Car("Player1"));
+        RunUntil(UIManager.UIScreen.EndOfGame);
+        var shown = Run("wait 5");
+        Assert.Contains("MultiPlayerResultElements1/DriverNameText: Player1", shown);
+        Assert.Contains("MultiPlayerResultElements2/BestLapTimeText: 0:20.900", shown);
+        Assert.Matches("VOTE RESTART - 5[0-9]s", shown);
+        Run("click RestartGameButton");
+        RunUntil(UIManager.UIScreen.InGame, 30);
+        RunUntil(UIManager.UIScreen.EndOfGame);
+        Run("wait 4");
+        Run("click CloseGameButton");
+        Assert.Equal(UIManager.UIScreen.MultiPlayerLobby, Game.Screen);
+        Assert.Equal(0, EngineHost.ExceptionCount);
     }
 }
