@@ -60,7 +60,7 @@ public class RemotePlayers : MonoBehaviour
         var go = new GameObject(nameof(RemotePlayers));
         DontDestroyOnLoad(go);
         s_instance = go.AddComponent<RemotePlayers>();
-        PhotonView.Sent = (view, rpc) => { if (rpc == "EndOfGameMessage_RPC" && !PhotonNetwork.isMasterClient) HostFinished(PhotonNetwork.player); };
+        PhotonView.Sent = rpc => { if (rpc == "EndOfGameMessage_RPC" && !PhotonNetwork.isMasterClient) HostFinished(PhotonNetwork.player); };
     }
 
     void Update()

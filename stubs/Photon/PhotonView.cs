@@ -12,12 +12,12 @@ public class PhotonView : MonoBehaviour {
     // Host hook: what this (local) view's OnPhotonSerializeView wrote last; feed it to a remote view with ReceiveSerializeData.
     public object[] LastSerialized { get; private set; }
     // Host hook: each RPC this client sends that reaches another player (all but MasterClient from the master).
-    public static System.Action<PhotonView, string> Sent;
+    public static System.Action<string> Sent;
 
     // All and MasterClient run here at once, AllViaServer on the next frame (back from the server); Others never here.
     public void RPC(string methodName, PhotonTargets target, params object[] parameters) {
         if (!PhotonNetwork.inRoom) { Debug.LogError("PhotonView.RPC " + methodName + ": not in a room"); return; }
-        if (target != PhotonTargets.MasterClient || !PhotonNetwork.isMasterClient) Sent?.Invoke(this, methodName);
+        if (target != PhotonTargets.MasterClient || !PhotonNetwork.isMasterClient) Sent?.Invoke(methodName);
         if (target == PhotonTargets.Others || target == PhotonTargets.MasterClient && !PhotonNetwork.isMasterClient) return;
         var sender = PhotonNetwork.player;
         if (target == PhotonTargets.AllViaServer) PhotonNetwork.Later(() => Execute(methodName, sender, parameters));
