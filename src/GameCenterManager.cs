@@ -11,6 +11,10 @@ public class GameCenterManager : MonoBehaviour
     /// preferred method once the network is verified.
     /// </summary>
     bool _canResumeiOSLogin = false;
+    /// <summary>
+    /// Set when Game Center answers, whatever the answer.
+    /// </summary>
+    bool _gotGCCallback = false;
     const float TIME_TO_WAIT_GC_AUTH = 10.0f;
     #endregion
 
@@ -52,9 +56,9 @@ public class GameCenterManager : MonoBehaviour
     IEnumerator CheckForGCCallback()
     {
         // If Game Center gives no answer within 10 seconds, login falls back to guest so startup
-        // is not blocked.
+        // is not blocked. An answer that came in time keeps the login it chose.
         yield return new WaitForSeconds(TIME_TO_WAIT_GC_AUTH);
-        if (!_canResumeiOSLogin)
+        if (!_gotGCCallback)
         {
             FSG.Log.FSGDebug.LogWarningFormat("Waited {0} and got no callback from GC. Will login as guest.", TIME_TO_WAIT_GC_AUTH);
             PlayerPreferencesManager.Instance.SetPreferredLoginMode(GameConstants.LogInMode.Guest);
@@ -86,6 +90,7 @@ public class GameCenterManager : MonoBehaviour
             }
             FSG.Log.FSGDebug.LogWarningFormat("Failed to authenticate to GC. Preferred Login is now {0}.", PlayerPreferencesManager.Instance.Prefs.Settings.LoginPreference);
         }
+        _gotGCCallback = true;
         _canResumeiOSLogin = true;
                
     }

@@ -62,14 +62,14 @@ public class PlayFabManager : FSGSingleton<PlayFabManager>
     }
 
     /// <summary>
-    /// Falls back to a guest login while Game Center has no authenticated player.
+    /// Does nothing while Game Center has no authenticated player: GameCenterManager resumes the
+    /// preferred login once Game Center answers or its wait runs out.
     /// </summary>
     public void LoginWithGameCenter()
     {
         if (!Social.localUser.authenticated || string.IsNullOrEmpty(Social.localUser.id))
         {
-            FSGDebug.LogWarning("Game Center player not authenticated - logging in as guest.");
-            LoginAsGuest();
+            FSGDebug.LogWarning("Game Center player not authenticated yet - waiting for Game Center.");
             return;
         }
 
@@ -256,6 +256,12 @@ public class PlayFabManager : FSGSingleton<PlayFabManager>
         if (PhotonManager.Instance != null)
         {
             _photonAccount = PFID;
+            // A connection made for another account is dropped first, so it is made again with
+            // this account's token.
+            if (PhotonNetwork.connected)
+            {
+                PhotonManager.Instance.DisconnectFromPhoton();
+            }
             PhotonManager.Instance.ConnectToPhoton(result);
         }
     }

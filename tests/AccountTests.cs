@@ -94,6 +94,7 @@ public class AccountTests : GameTest
         string token = FacebookManager.Instance.AccessToken.TokenString;
 
         StartToHome();
+        EngineHost.Run(15);   // past Game Center's 10 s wait
         Assert.Equal(GameConstants.LogInMode.Facebook, PlayerPreferencesManager.Instance.Prefs.Settings.LoginPreference);
         Assert.Equal(token, FacebookManager.Instance.AccessToken.TokenString);
         Assert.Equal(pfid, Pfid);
@@ -156,14 +157,24 @@ public class AccountTests : GameTest
     }
 
     [Fact]
-    public void GameCenterSignsInOnAnIPhoneAndReportsALevelTime()
+    public void GameCenterSignsInOnAnIPhoneHoldsPastItsWaitAndReportsALevelTime()
     {
         Application.platform = RuntimePlatform.IPhonePlayer;
         try
         {
             StartToHome();
+            EngineHost.Run(15);   // past Game Center's 10 s wait
+            string pfid = Pfid;
             Assert.Equal(GameConstants.LogInMode.GameCenter, PlayerPreferencesManager.Instance.Prefs.Settings.LoginPreference);
-            Assert.Equal(Social.localUser.id, (string)Account(Pfid)["Links"]["GameCenter"]);
+            Assert.Equal(Social.localUser.id, (string)Account(pfid)["Links"]["GameCenter"]);
+            Assert.Equal("", Shown("HomeScreenUI/LoginInText"));
+
+            // The next start signs in to no other account on the way, and stays past the wait.
+            Game.Start(DataFolder);
+            for (float end = Time.time + 25; Time.time < end; EngineHost.Step())
+                Assert.Equal(pfid, PlayerPreferencesManager.Instance.Prefs.Settings.PlayFabId);
+            Assert.Equal(pfid, Pfid);
+            Assert.Equal(GameConstants.LogInMode.GameCenter, PlayerPreferencesManager.Instance.Prefs.Settings.LoginPreference);
             GameCenterManager.Instance.SubmitLeaderboardTime(83.7f, 3);
             Assert.Equal(("Level3CompleteTime", 83L), Social.ReportedScores.Single());
         }
