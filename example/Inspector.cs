@@ -19,6 +19,21 @@ public static class Inspector
     /// <summary>Per-type set-up that runs after the fill (data the Inspector held).</summary>
     public static readonly Dictionary<Type, Action<Component>> Setups = new Dictionary<Type, Action<Component>>();
 
+    /// <summary>Adds a set-up for T after any other set-up the scenes hold for it.</summary>
+    public static void Add<T>(Action<T> setup) where T : Component
+    {
+        Action<Component> action = c => setup((T)c);
+        Setups[typeof(T)] = Setups.TryGetValue(typeof(T), out var other) ? other + action : action;
+    }
+
+    /// <summary>Puts the toggle in the group, switched on or off.</summary>
+    public static GameObject Grouped(GameObject toggle, ToggleGroup group, bool on = false)
+    {
+        toggle.GetComponent<Toggle>().group = group;
+        toggle.GetComponent<Toggle>().isOn = on;
+        return toggle;
+    }
+
     /// <summary>Screens whose panel (MainBackgroundButton) is shown from the start; the others wait for Show(true).</summary>
     public static readonly HashSet<Type> ShownAtStart = new HashSet<Type>();
 

@@ -12,16 +12,16 @@ public static class MenuParts
     public static void Register()
     {
         // The game's one mixer, which AudioManager sets and AudioSetupOnStartUp sets at start from the saved volumes.
-        Add<AudioManager>(audio => audio.AudioMixerInstance = Resources.Load<AudioMixer>("MainMixer"));
-        Add<AudioSetupOnStartUp>(audio => audio.AudioMixerInstance = Resources.Load<AudioMixer>("MainMixer"));
-        Add<InputManager>(input =>
+        Inspector.Add<AudioManager>(audio => audio.AudioMixerInstance = Resources.Load<AudioMixer>("MainMixer"));
+        Inspector.Add<AudioSetupOnStartUp>(audio => audio.AudioMixerInstance = Resources.Load<AudioMixer>("MainMixer"));
+        Inspector.Add<InputManager>(input =>
         {
             foreach (var (key, command) in new[] { (KeyCode.UpArrow, InputManager.Command.Up), (KeyCode.DownArrow, InputManager.Command.Down),
                 (KeyCode.LeftArrow, InputManager.Command.Left), (KeyCode.RightArrow, InputManager.Command.Right),
                 (KeyCode.Return, InputManager.Command.Submit), (KeyCode.Escape, InputManager.Command.Escape) })
                 input.KeyBindings.Add(new InputManager.CommandKey { Key = key, Command = command });
         });
-        Add<BottomBarUI>(bar =>
+        Inspector.Add<BottomBarUI>(bar =>
         {
             // A tab per menu page (HomeScreenTab, SinglePlayerTab, ...), the first one on.
             var group = bar.MainBackgroundButton.gameObject.AddComponent<ToggleGroup>();
@@ -33,7 +33,7 @@ public static class MenuParts
                 tab.GetComponent<Toggle>().group = group;
             }
         });
-        Add<HomeScreenUI>(home =>
+        Inspector.Add<HomeScreenUI>(home =>
         {
             home.StatsButton.gameObject.AddComponent<Animator>();
             var plate = Inspector.Make("NamePlateGlow", home.NamePlateButton.transform, typeof(Image), typeof(AlphaPingPong));
@@ -44,13 +44,13 @@ public static class MenuParts
             shine.ScrollbarInstance = shine.GetComponent<Scrollbar>();
             shine.ScrollbarInstance.handleRect = (RectTransform)Inspector.Make("Shine", shine.transform).transform;
         });
-        Add<InitLoadingUI>(loading =>
+        Inspector.Add<InitLoadingUI>(loading =>
         {
             var wheel = Inspector.Make("LoadingWheel", loading.transform, typeof(Image), typeof(SimpleSpriteRotate));
             wheel.GetComponent<SimpleSpriteRotate>().TransformToRotate = wheel.transform;
         });
-        Add<CarRenderTexture>(car => Inspector.Make("Decal", car.transform, typeof(SetRandomTexture)));
-        Add<AppSettingsUI>(settings =>
+        Inspector.Add<CarRenderTexture>(car => Inspector.Make("Decal", car.transform, typeof(SetRandomTexture)));
+        Inspector.Add<AppSettingsUI>(settings =>
         {
             // The credits panel scrolls by itself and holds its close button; it opens hidden.
             settings.CreditsGameObject.AddComponent<AutoScroller>();
@@ -61,12 +61,5 @@ public static class MenuParts
             label.TextAreaToPlace = settings.MusicVolumeSliderText;
             label.TextTemplate = "Music: <color=#e9a70c>{0}</color>";
         });
-    }
-
-    /// <summary>Adds a set-up for T after any other set-up the scenes hold for it.</summary>
-    static void Add<T>(Action<T> setup) where T : Component
-    {
-        Action<Component> action = c => setup((T)c);
-        Inspector.Setups[typeof(T)] = Inspector.Setups.TryGetValue(typeof(T), out var other) ? other + action : action;
     }
 }

@@ -14,7 +14,7 @@ public static class MultiplayerParts
         // The tabs register themselves on their first frame, and the lobby looks them up as it opens, so the
         // bar's panel is there from the start (the menu never hides it before the lobby shows it).
         Inspector.ShownAtStart.Add(typeof(MultiPlayerBottomBarUI));
-        Add<MultiPlayerBottomBarUI>(bar =>
+        Inspector.Add<MultiPlayerBottomBarUI>(bar =>
         {
             // LobbyTab, CreateTab, FiltersTab; the lobby one on.
             var group = bar.MainBackgroundButton.gameObject.AddComponent<ToggleGroup>();
@@ -22,20 +22,20 @@ public static class MultiplayerParts
             {
                 var tab = Inspector.Make(action.ToString().Replace("Show", "") + "Tab", bar.MainBackgroundButton.transform, typeof(Toggle), typeof(MultiPlayerBarElement));
                 tab.GetComponent<MultiPlayerBarElement>().Action = action;
-                Grouped(tab, group, action == 0);
+                Inspector.Grouped(tab, group, action == 0);
             }
         });
-        Add<MultiPlayerCreateRaceUI>(create =>
+        Inspector.Add<MultiPlayerCreateRaceUI>(create =>
         {
             foreach (GameConstants.Tracks track in Enum.GetValues(typeof(GameConstants.Tracks)))
-                Grouped(Inspector.Make(track.ToString(), create.TrackToggleGroup.transform, typeof(Toggle), typeof(TrackTag)), create.TrackToggleGroup, track == 0).GetComponent<TrackTag>().Track = track;
+                Inspector.Grouped(Inspector.Make(track.ToString(), create.TrackToggleGroup.transform, typeof(Toggle), typeof(TrackTag)), create.TrackToggleGroup, track == 0).GetComponent<TrackTag>().Track = track;
             foreach (GameConstants.DayNight time in Enum.GetValues(typeof(GameConstants.DayNight)))
-                Grouped(Inspector.Make(time.ToString(), create.TimeOfDayToggleGroup.transform, typeof(Toggle), typeof(TimeTag)), create.TimeOfDayToggleGroup, time == 0).GetComponent<TimeTag>().Time = time;
+                Inspector.Grouped(Inspector.Make(time.ToString(), create.TimeOfDayToggleGroup.transform, typeof(Toggle), typeof(TimeTag)), create.TimeOfDayToggleGroup, time == 0).GetComponent<TimeTag>().Time = time;
             foreach (var (toggle, car) in new[] { (create.WingedCarToggle, GameConstants.CarTypes.WingedCar),
                 (create.NonWingedCarToggle, GameConstants.CarTypes.NonWingedCar), (create.MidgetCarToggle, GameConstants.CarTypes.MidgetCar) })
-                Grouped(toggle.gameObject, create.CarToggleGroup, car == 0).AddComponent<CarTag>().Car = car;
+                Inspector.Grouped(toggle.gameObject, create.CarToggleGroup, car == 0).AddComponent<CarTag>().Car = car;
         });
-        Add<MultiPlayerFiltersUI>(filters =>
+        Inspector.Add<MultiPlayerFiltersUI>(filters =>
         {
             // <Car>Filter, <Track>Filter and PrivateRaceFilter rows; true hides those races.
             foreach (GameConstants.CarTypes car in Enum.GetValues(typeof(GameConstants.CarTypes)))
@@ -44,16 +44,16 @@ public static class MultiplayerParts
                 FilterRow<FilterTrackElementHandler>(filters, track.ToString()).Track = track;
             FilterRow<FilterPasswordElementHandler>(filters, "PrivateRace");
         });
-        Add<LoadingScreenUI>(loading =>
+        Inspector.Add<LoadingScreenUI>(loading =>
         {
             var templates = new GameObject("Templates").transform;
             templates.SetParent(loading.transform);
             templates.gameObject.SetActive(false);
             loading.MultiplayerHandlerPrefab.transform.SetParent(templates);
         });
-        Add<LoadingScreenElementHandler>(row => row.NameText.gameObject.AddComponent<Outline>());
-        Add<WaitingRoomElementHandler>(row => row.HostText.text = "HOST");
-        Add<EndOfGameUI>(end =>
+        Inspector.Add<LoadingScreenElementHandler>(row => row.NameText.gameObject.AddComponent<Outline>());
+        Inspector.Add<WaitingRoomElementHandler>(row => row.HostText.text = "HOST");
+        Inspector.Add<EndOfGameUI>(end =>
         {
             // The warning panel holds its message and its two close buttons, and opens hidden.
             end.NotEnoughPlayersGo.AddComponent<Text>().text = "NOT ENOUGH PLAYERS TO RESTART";
@@ -63,25 +63,11 @@ public static class MultiplayerParts
         });
     }
 
-    static GameObject Grouped(GameObject toggle, ToggleGroup group, bool on)
-    {
-        toggle.GetComponent<Toggle>().group = group;
-        toggle.GetComponent<Toggle>().isOn = on;
-        return toggle;
-    }
-
     static T FilterRow<T>(MultiPlayerFiltersUI filters, string name) where T : FilterElementHandler
     {
         var row = Inspector.Make(name + "Filter", filters.MainBackgroundButton.transform, typeof(Toggle), typeof(Image), typeof(T)).GetComponent<T>();
         row.OnOffToggle = row.ToggleInstance = row.GetComponent<Toggle>();
         row.OnOffToggleImage = row.GetComponent<Image>();
         return row;
-    }
-
-    /// <summary>Adds a set-up for T after any other set-up the scenes hold for it.</summary>
-    static void Add<T>(Action<T> setup) where T : Component
-    {
-        Action<Component> action = c => setup((T)c);
-        Inspector.Setups[typeof(T)] = Inspector.Setups.TryGetValue(typeof(T), out var other) ? other + action : action;
     }
 }

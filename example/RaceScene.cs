@@ -20,20 +20,20 @@ public static class RaceScene
             Resources.RegisterPrefab("Cars/" + car, MakeCar(car));
 
         // The pickers start with nothing on, so the first Show switches the saved choice on and fills its details.
-        Add<CarSelectionUI>(ui =>
+        Inspector.Add<CarSelectionUI>(ui =>
         {
             SavedOpen(ui);
             foreach (GameConstants.CarTypes car in Enum.GetValues(typeof(GameConstants.CarTypes)))
-                Grouped(Inspector.Make(car + "Toggle", ui.CarToggleGroupComponent.transform, typeof(Toggle), typeof(CarTag)), ui.CarToggleGroupComponent).GetComponent<CarTag>().Car = car;
+                Inspector.Grouped(Inspector.Make(car + "Toggle", ui.CarToggleGroupComponent.transform, typeof(Toggle), typeof(CarTag)), ui.CarToggleGroupComponent).GetComponent<CarTag>().Car = car;
         });
-        Add<TrackSelectionUI>(ui =>
+        Inspector.Add<TrackSelectionUI>(ui =>
         {
             foreach (GameConstants.Tracks track in Enum.GetValues(typeof(GameConstants.Tracks)))
-                Grouped(Inspector.Make(track.ToString(), ui.TrackSelectionToggleGroup.transform, typeof(Toggle), typeof(TrackTag)), ui.TrackSelectionToggleGroup).GetComponent<TrackTag>().Track = track;
+                Inspector.Grouped(Inspector.Make(track.ToString(), ui.TrackSelectionToggleGroup.transform, typeof(Toggle), typeof(TrackTag)), ui.TrackSelectionToggleGroup).GetComponent<TrackTag>().Track = track;
             foreach (var toggle in new[] { ui.DayTimeToggle, ui.SunsetTimeToggle, ui.NightTimeToggle })
-                Grouped(toggle.gameObject, ui.TimeToggleGroup).transform.SetParent(ui.TimeToggleGroup.transform);
+                Inspector.Grouped(toggle.gameObject, ui.TimeToggleGroup).transform.SetParent(ui.TimeToggleGroup.transform);
         });
-        Add<RaceOptionsUI>(ui =>
+        Inspector.Add<RaceOptionsUI>(ui =>
         {
             SavedOpen(ui);
             for (int i = 0; i < ui.InputControlModes.Length; i++)
@@ -42,7 +42,7 @@ public static class RaceScene
                 mode.ControlModeInstance = (GameConstants.ControlMode)i;
                 mode.name = mode.ControlModeInstance.ToString();
                 mode.transform.SetParent(ui.ControlsToggleGroup.transform);
-                mode.InputControlModeToggle = Grouped(Inspector.Make("Toggle", mode.transform, typeof(Toggle), typeof(Image)), ui.ControlsToggleGroup).GetComponent<Toggle>();
+                mode.InputControlModeToggle = Inspector.Grouped(Inspector.Make("Toggle", mode.transform, typeof(Toggle), typeof(Image)), ui.ControlsToggleGroup).GetComponent<Toggle>();
             }
             foreach (var slider in new[] { ui.TiltSensitivitySlider, ui.ArrowSensitivitySlider, ui.SteeringSensitivitySlider })
             {
@@ -62,7 +62,7 @@ public static class RaceScene
             }
         });
         // Each results layout holds its rows, so only the race mode's rows show.
-        Add<EndOfGameUI>(ui =>
+        Inspector.Add<EndOfGameUI>(ui =>
         {
             foreach (var (rows, layout) in new (Component[], GameObject)[] { (ui.HotLapsResultElements, ui.HotLapsEndOfRaceBgGo),
                 (ui.SinglePlayerResultElements, ui.SinglePlayerEndOfRaceBgGo), (ui.MultiPlayerResultElements, ui.MultiPlayerEndOfRaceBgGo) })
@@ -70,25 +70,12 @@ public static class RaceScene
         });
         // The HUD's position cards: a background image and an outlined name.
         Inspector.Companions[typeof(InGamePositionElement)] = new[] { typeof(Image) };
-        Add<InGamePositionElement>(card => card.DriverNameText.gameObject.AddComponent<Outline>());
+        Inspector.Add<InGamePositionElement>(card => card.DriverNameText.gameObject.AddComponent<Outline>());
     }
 
     /// <summary>The screen was saved open, so its Awake finds the toggles on its panel (it collects only active
     /// ones); the menu's first screen change hides it.</summary>
     static void SavedOpen(UIScreen screen) => typeof(UIScreen).GetProperty(nameof(UIScreen.IsShowing)).SetValue(screen, true);
-
-    static GameObject Grouped(GameObject toggle, ToggleGroup group)
-    {
-        toggle.GetComponent<Toggle>().group = group;
-        return toggle;
-    }
-
-    /// <summary>Adds a set-up for T after any other set-up the scenes hold for it.</summary>
-    static void Add<T>(Action<T> setup) where T : Component
-    {
-        Action<Component> action = c => setup((T)c);
-        Inspector.Setups[typeof(T)] = Inspector.Setups.TryGetValue(typeof(T), out var other) ? other + action : action;
-    }
 
     /// <summary>IRDS and the camera first (TrackManager finds them as it wakes), then the hub, the crowd and the
     /// track: a surface showing the day texture, a baked probe and lightmap, and per time of day its lights and sky.</summary>
@@ -100,6 +87,7 @@ public static class RaceScene
         var hub = Inspector.Make(nameof(TrackManager), null, typeof(TrackManager)).GetComponent<TrackManager>();
         hub.IRDSManagerInstance = irds.GetComponent<IRDSManager>();
         hub.IRDSCarCameraInstance = camera.GetComponent<IRDSCarCamera>();
+        hub.IRDSCarCameraInstance.viewNames = Enum.GetNames(typeof(GameConstants.CarCameraTypes));
         hub.IRDSStatisticsInstance = irds.GetComponent<IRDSStatistics>();
         Inspector.Make("Crowd", null, typeof(CrowdAudioSource));
 

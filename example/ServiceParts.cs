@@ -11,7 +11,7 @@ public static class ServiceParts
 {
     public static void Register()
     {
-        Add<AppSettingsUI>(s =>
+        Inspector.Add<AppSettingsUI>(s =>
         {
             // The backdrop holds the form, the result panels and its close button; the form holds its fields.
             Into(s.CustomerSupportSendLogsScreen, s.CustomerSupportReasonDropdown, s.CustomerSupportFeatureDropdown, s.CustomerSupportEmailField,
@@ -25,7 +25,7 @@ public static class ServiceParts
             s.CustomerSupportFeatureDropdown.options = new[] { "Career", "Single Player", "Hot Laps", "Multiplayer", "Other" }.Select(o => new Dropdown.OptionData(o)).ToList();
         });
         // The overlay (the blocker) holds the status text, its close button and the tools.
-        Add<DebugUIManager>(d => Into(d.DebugUI_Blocker, d.DebugUI_Close, d.PhotonDebugText, d.DeletePlayerDataButotn, d.SendLogsButton,
+        Inspector.Add<DebugUIManager>(d => Into(d.DebugUI_Blocker, d.DebugUI_Close, d.PhotonDebugText, d.DeletePlayerDataButotn, d.SendLogsButton,
             d.PlayerPrefsLoad, d.PlayerPrefsSave, d.PlayerStatsLoad, d.PlayerStatsSave, d.Add100ExpButton, d.AddMinutesPlayedButton, d.StoreRatingButton));
     }
 
@@ -39,11 +39,5 @@ public static class ServiceParts
         var label = new GameObject(name).AddComponent<Text>();
         label.text = text;
         return label;
-    }
-
-    static void Add<T>(Action<T> setup) where T : Component
-    {
-        Action<Component> action = c => setup((T)c);
-        Inspector.Setups[typeof(T)] = Inspector.Setups.TryGetValue(typeof(T), out var other) ? other + action : action;
     }
 }

@@ -30,6 +30,9 @@ namespace TORBENIA.Util
     /// </summary>
     public static class EnumHelpers
     {
-        public static string Description(this Enum value) => FSG.Util.EnumHelpers.Description(value);
+        public static string Description(this Enum value)
+        {
+            return FSG.Util.EnumHelpers.Description(value);
+        }
     }
 }

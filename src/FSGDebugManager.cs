@@ -63,12 +63,18 @@ namespace FSG.Log
             if (response.success)
             {
                 FSGDebug.LogFormat("Logs sent to {0}", request.serviceURL);
-                onSuccess?.Invoke(response);
+                if (onSuccess != null)
+                {
+                    onSuccess(response);
+                }
             }
             else
             {
                 FSGDebug.LogWarningFormat("Sending logs to {0} failed: {1} {2}", request.serviceURL, response.statusCode, response.message);
-                onFail?.Invoke(response);
+                if (onFail != null)
+                {
+                    onFail(response);
+                }
             }
         }
 

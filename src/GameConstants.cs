@@ -357,11 +357,11 @@ public class GameConstants{
 	// Application Settings
 	public const string PROJECT_CODE = "SC";
 	//WebServices (the live address is read from FSG_WEB_SERVICE_URL when set: the start points it at a local stand-in)
-	private static string WEB_SERVICE_URL_LIVE => Environment.GetEnvironmentVariable("FSG_WEB_SERVICE_URL") ?? "http://203.0.113.10:7777/";
+	private static string WEB_SERVICE_URL_LIVE { get { return Environment.GetEnvironmentVariable("FSG_WEB_SERVICE_URL") ?? "http://203.0.113.10:7777/"; } }
 	private const string WEB_SERVICE_URL_DEV = "http://203.0.113.10:7777/";
 	private const string WEB_SERVICE_LOG_SUBMISSION_ENDPOINT = "FSPostService.svc/FSPost/requestlogssubmission";
 	
-	public static string DEBUG_MANAGER_LOG_SUBMISSION_URL => WEB_SERVICE_URL_LIVE + WEB_SERVICE_LOG_SUBMISSION_ENDPOINT;
+	public static string DEBUG_MANAGER_LOG_SUBMISSION_URL { get { return WEB_SERVICE_URL_LIVE + WEB_SERVICE_LOG_SUBMISSION_ENDPOINT; } }
 	//Version/Updates
 	public const string APPLICATION_PAGE = "market://details?id=com.dt.sprintcars";
 	//Debug Manager

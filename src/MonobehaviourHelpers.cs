@@ -8,7 +8,10 @@ using UnityEngine;
 /// </summary>
 public static class MonobehaviourHelperExtensions
 {
-    public static void CheckReferenceSet<T>(this MonoBehaviour owner, T reference) where T : class => FSG.Util.MonobehaviourHelpers.CheckReferenceSet<T>(owner, reference);
+    public static void CheckReferenceSet<T>(this MonoBehaviour owner, T reference) where T : class
+    {
+        FSG.Util.MonobehaviourHelpers.CheckReferenceSet<T>(owner, reference);
+    }
 }
 
 namespace FSG.Util
@@ -115,7 +118,11 @@ namespace FSG.Util
 
         static bool IsNull(object o)
         {
-            return o is Object unityObject ? unityObject == null : o == null;
+            if (o is Object)
+            {
+                return (Object)o == null;
+            }
+            return o == null;
         }
 
         static void LogMissing(MonoBehaviour owner, string what)
@@ -143,9 +150,20 @@ namespace FSG
     /// </summary>
     public static class MonobehaviourExtensions
     {
-        public static T CheckComponentExists<T>(this MonoBehaviour owner) where T : Component => Util.MonobehaviourHelpers.CheckComponentExists<T>(owner);
-        public static T CheckChildComponentExists<T>(this MonoBehaviour owner) where T : Component => Util.MonobehaviourHelpers.CheckChildComponentExists<T>(owner);
-        public static T[] CheckChildComponentsExist<T>(this MonoBehaviour owner) where T : Component => Util.MonobehaviourHelpers.CheckChildComponentsExist<T>(owner);
+        public static T CheckComponentExists<T>(this MonoBehaviour owner) where T : Component
+        {
+            return Util.MonobehaviourHelpers.CheckComponentExists<T>(owner);
+        }
+
+        public static T CheckChildComponentExists<T>(this MonoBehaviour owner) where T : Component
+        {
+            return Util.MonobehaviourHelpers.CheckChildComponentExists<T>(owner);
+        }
+
+        public static T[] CheckChildComponentsExist<T>(this MonoBehaviour owner) where T : Component
+        {
+            return Util.MonobehaviourHelpers.CheckChildComponentsExist<T>(owner);
+        }
     }
 }
 
@@ -156,8 +174,19 @@ namespace TORBENIA.Util
     /// </summary>
     public static class MonobehaviourHelpers
     {
-        public static void CheckReferenceSet<T>(this MonoBehaviour owner, T reference) where T : class => FSG.Util.MonobehaviourHelpers.CheckReferenceSet<T>(owner, reference);
-        public static void CheckReferenceSet(this Object reference, MonoBehaviour owner) => FSG.Util.MonobehaviourHelpers.CheckReferenceSet(reference, owner);
-        public static void CheckArrayReferenceSet<T>(this MonoBehaviour owner, T[] array) where T : class => FSG.Util.MonobehaviourHelpers.CheckArrayReferenceSet<T>(owner, array);
+        public static void CheckReferenceSet<T>(this MonoBehaviour owner, T reference) where T : class
+        {
+            FSG.Util.MonobehaviourHelpers.CheckReferenceSet<T>(owner, reference);
+        }
+
+        public static void CheckReferenceSet(this Object reference, MonoBehaviour owner)
+        {
+            FSG.Util.MonobehaviourHelpers.CheckReferenceSet(reference, owner);
+        }
+
+        public static void CheckArrayReferenceSet<T>(this MonoBehaviour owner, T[] array) where T : class
+        {
+            FSG.Util.MonobehaviourHelpers.CheckArrayReferenceSet<T>(owner, array);
+        }
     }
 }

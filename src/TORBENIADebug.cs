@@ -7,9 +7,24 @@ namespace TORBENIA.Log
     /// </summary>
     public static class TORBENIADebug
     {
-        public static void Log(string message) => FSGDebug.Log(message);
-        public static void LogFormat(string format, params object[] args) => FSGDebug.LogFormat(format, args);
-        public static void LogWarningFormat(string format, params object[] args) => FSGDebug.LogWarningFormat(format, args);
-        public static void LogErrorFormat(string format, params object[] args) => FSGDebug.LogErrorFormat(format, args);
+        public static void Log(string message)
+        {
+            FSGDebug.Log(message);
+        }
+
+        public static void LogFormat(string format, params object[] args)
+        {
+            FSGDebug.LogFormat(format, args);
+        }
+
+        public static void LogWarningFormat(string format, params object[] args)
+        {
+            FSGDebug.LogWarningFormat(format, args);
+        }
+
+        public static void LogErrorFormat(string format, params object[] args)
+        {
+            FSGDebug.LogErrorFormat(format, args);
+        }
     }
 }

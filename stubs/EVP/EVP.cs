@@ -1,5 +1,5 @@
-// Stand-in for Edy's Vehicle Physics (modified copy): plain vehicle components with the fields the game reads and
-// writes; no physics.
+// Stand-in for Edy's Vehicle Physics, written from the game's calls: plain vehicle components with the fields the
+// game reads and writes; no physics.
 using UnityEngine;
 
 namespace EVP

@@ -15,20 +15,19 @@ namespace Facebook.Unity {
 
     public enum HttpMethod { GET, POST, DELETE }
 
-    public interface IResult { string Error { get; } string RawResult { get; } bool Cancelled { get; } }
+    public interface IResult { string Error { get; } string RawResult { get; } }
     public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
     public interface IGraphResult : IResult { }
 
     public class AccessToken {
         public AccessToken(string tokenString, string userId, DateTime expirationTime, IEnumerable<string> permissions, DateTime? lastRefresh) {
-            TokenString = tokenString; UserId = userId; ExpirationTime = expirationTime; Permissions = permissions; LastRefresh = lastRefresh;
+            TokenString = tokenString; UserId = userId; ExpirationTime = expirationTime; Permissions = permissions;
         }
         public static AccessToken CurrentAccessToken { get; internal set; }
         public string TokenString { get; private set; }
         public DateTime ExpirationTime { get; private set; }
         public string UserId { get; private set; }
         public IEnumerable<string> Permissions { get; private set; }
-        public DateTime? LastRefresh { get; private set; }
     }
 
     public class ResultBase : IGraphResult {
@@ -129,8 +128,6 @@ namespace Facebook.MiniJSON {
             try { return Plain(JsonConvert.DeserializeObject<JToken>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })); }
             catch (JsonException) { return null; }
         }
-
-        public static string Serialize(object obj) { return JsonConvert.SerializeObject(obj); }
 
         static object Plain(JToken token) {
             if (token is JObject o) return o.Properties().ToDictionary(p => p.Name, p => Plain(p.Value));

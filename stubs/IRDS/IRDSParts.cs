@@ -19,7 +19,7 @@ public class IRDSCarCamera : MonoBehaviour
     public class View { public string name; }
 
     /// <summary>View names in cycling order (the game parses them as its CarCameraTypes).</summary>
-    public string[] viewNames = { "ExteriorNear", "ExteriorFar", "WheelRight", "WheelLeft", "Roof", "Interior", "Hood" };
+    public string[] viewNames;
     public int currentView;
     public Transform target;
 
@@ -54,5 +54,4 @@ public class DriversSettings
     public float CorneringSpeedFactorMin;
     public float driftingThrotleFactorMin;
     public float LOOKAHEAD_FACTORMin;
-    public IRDSCarControllerAI.SubTrackChooseModes subTrackChooseMode;
 }

@@ -17,7 +17,7 @@ public class IRDSLevelLoadVariables : MonoBehaviour
     public int gridPosNumber;
     public int aiCount;
     public int aiLevel = 1; // 0 easy, 1 medium, 2 hard
-    public List<string> aiDriverNames = new List<string> { "Adam_Cruea", "Bailey_Jean", "Brett_Wilson", "Brett_Wright", "Tucker_Klaasmeyer", "Eric_Riggins", "James_Esmond", "Jared_Horstman" };
+    public List<string> aiDriverNames = new List<string>();
     /// <summary>Set for multiplayer: IRDS then places no cars and waits for the game's StartTheRace.</summary>
     public bool multiplayer;
 

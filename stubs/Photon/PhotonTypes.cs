@@ -120,18 +120,14 @@ public class PhotonPlayer {
 
 public class PhotonMessageInfo {
     public readonly PhotonPlayer sender;
-    public readonly PhotonView photonView;
-    public readonly double timestamp;
-    public PhotonMessageInfo(PhotonPlayer sender, PhotonView view) { this.sender = sender; photonView = view; timestamp = UnityEngine.Time.unscaledTime; }
+    public PhotonMessageInfo(PhotonPlayer sender) { this.sender = sender; }
 }
 
 public class PhotonStream {
     readonly List<object> _data;
     int _read;
     public bool isWriting { get; }
-    public bool isReading => !isWriting;
     public PhotonStream(bool write, object[] incoming = null) { isWriting = write; _data = new List<object>(incoming ?? new object[0]); }
     public void SendNext(object obj) => _data.Add(obj);
     public object ReceiveNext() => _read < _data.Count ? _data[_read++] : null;
-    public object[] ToArray() => _data.ToArray();
 }

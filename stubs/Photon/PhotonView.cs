@@ -9,8 +9,6 @@ public class PhotonView : MonoBehaviour {
     public int ownerId;   // 0: a scene object, run by the master client
     public PhotonPlayer owner => PhotonNetwork.FindPlayer(ownerId);
     public bool isMine => ownerId == 0 ? PhotonNetwork.isMasterClient : ownerId == PhotonNetwork.player.ID;
-    // Host hook: what this (local) view's OnPhotonSerializeView wrote last; feed it to a remote view with ReceiveSerializeData.
-    public object[] LastSerialized { get; private set; }
     // Host hook: each RPC this client sends that reaches another player (all but MasterClient from the master).
     public static System.Action<string> Sent;
 
@@ -39,7 +37,7 @@ public class PhotonView : MonoBehaviour {
             foreach (var m in b.GetType().GetMethods(All).Where(m => m.Name == methodName && m.IsDefined(typeof(PunRPC), true))) {
                 var ps = m.GetParameters();
                 object[] call = ps.Length == args.Length + 1 && ps[ps.Length - 1].ParameterType == typeof(PhotonMessageInfo)
-                    ? args.Append(new PhotonMessageInfo(sender, this)).ToArray() : args;
+                    ? args.Append(new PhotonMessageInfo(sender)).ToArray() : args;
                 if (ps.Length != call.Length) continue;
                 found = true;
                 EngineHost.Guard(() => m.Invoke(b, call));
@@ -51,12 +49,11 @@ public class PhotonView : MonoBehaviour {
     internal void Serialize(bool write, object[] data) {
         if (this == null) return;
         var stream = new PhotonStream(write, data);
-        var info = new PhotonMessageInfo(write ? PhotonNetwork.player : owner, this);
+        var info = new PhotonMessageInfo(write ? PhotonNetwork.player : owner);
         var sig = new[] { typeof(PhotonStream), typeof(PhotonMessageInfo) };
         foreach (var b in GetComponents<MonoBehaviour>()) {
             var m = b.GetType().GetMethod("OnPhotonSerializeView", All, null, sig, null);
             if (m != null && b.enabled) EngineHost.Guard(() => m.Invoke(b, new object[] { stream, info }));
         }
-        if (write) LastSerialized = stream.ToArray();
     }
 }

@@ -45,14 +45,10 @@ namespace PlayFab.Json {
         };
         internal static readonly JsonSerializer Serializer = JsonSerializer.Create(Settings);
 
-        public static string SerializeObject(object obj) { return SerializeObject(obj, null); }
-
         public static string SerializeObject(object obj, object strategy) {
             if (strategy is IJsonSerializerStrategy s && s.TrySerializeNonPrimitiveObject(obj, out object output)) obj = output;
             return JsonConvert.SerializeObject(obj, Settings);
         }
-
-        public static T DeserializeObject<T>(string json) { return DeserializeObject<T>(json, null); }
 
         public static T DeserializeObject<T>(string json, object strategy) {
             if (strategy is IJsonSerializerStrategy s) return (T)s.DeserializeObject(JsonConvert.DeserializeObject<JToken>(json, Settings), typeof(T));

@@ -9,7 +9,8 @@ namespace PlayFab.SharedModels {
 }
 
 namespace PlayFab.DataModels {
-    public class EntityKey { public string Id; public string Type; }
+    // The game imports this namespace and uses none of it.
+    public class EntityKey { }
 }
 
 namespace PlayFab {
@@ -45,11 +46,11 @@ namespace PlayFab.ClientModels {
     public class UpdateUserTitleDisplayNameResult : PlayFabResultCommon { public string DisplayName; }
 
     public class GetUserDataRequest : PlayFabRequestCommon { public string PlayFabId; public List<string> Keys; }
-    public class GetUserDataResult : PlayFabResultCommon { public Dictionary<string, UserDataRecord> Data; public uint DataVersion; }
+    public class GetUserDataResult : PlayFabResultCommon { public Dictionary<string, UserDataRecord> Data; }
     public class UpdateUserDataRequest : PlayFabRequestCommon {
         public Dictionary<string, string> Data; public List<string> KeysToRemove; public UserDataPermission? Permission;
     }
-    public class UpdateUserDataResult : PlayFabResultCommon { public uint DataVersion; }
+    public class UpdateUserDataResult : PlayFabResultCommon { }
 
     public class GetTitleDataRequest : PlayFabRequestCommon { public List<string> Keys; }
     public class GetTitleDataResult : PlayFabResultCommon { public Dictionary<string, string> Data; }
@@ -59,14 +60,8 @@ namespace PlayFab.ClientModels {
 
     public class GetAccountInfoRequest : PlayFabRequestCommon { public string PlayFabId; }
     public class GetAccountInfoResult : PlayFabResultCommon { public UserAccountInfo AccountInfo; }
-    public class UserAccountInfo {
-        public string PlayFabId; public DateTime Created; public UserTitleInfo TitleInfo; public UserCustomIdInfo CustomIdInfo;
-        public UserGameCenterInfo GameCenterInfo; public UserFacebookInfo FacebookInfo;
-    }
+    public class UserAccountInfo { public UserTitleInfo TitleInfo; }
     public class UserTitleInfo { public string DisplayName; }
-    public class UserCustomIdInfo { public string CustomId; }
-    public class UserGameCenterInfo { public string GameCenterId; }
-    public class UserFacebookInfo { public string FacebookId; }
 
     public class StatisticUpdate { public string StatisticName; public int Value; }
     public class UpdatePlayerStatisticsRequest : PlayFabRequestCommon { public List<StatisticUpdate> Statistics; }

@@ -14,7 +14,6 @@ namespace PlayFab {
         class Account {
             public string PlayFabId, DisplayName;
             public DateTime Created;
-            public uint DataVersion;
             /// <summary>Login ids by kind: CustomId, GameCenter, Facebook.</summary>
             public Dictionary<string, string> Links = new Dictionary<string, string>();
             public Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
@@ -90,12 +89,7 @@ namespace PlayFab {
         public static void GetAccountInfo(GetAccountInfoRequest request, Action<GetAccountInfoResult> resultCallback, Action<PlayFabError> errorCallback) {
             Call(() => {
                 Account a = Player(request.PlayFabId);
-                Func<string, string> link = kind => a.Links.TryGetValue(kind, out string v) ? v : null;
-                return new GetAccountInfoResult { AccountInfo = new UserAccountInfo {
-                    PlayFabId = a.PlayFabId, Created = a.Created, TitleInfo = new UserTitleInfo { DisplayName = a.DisplayName },
-                    CustomIdInfo = link("CustomId") == null ? null : new UserCustomIdInfo { CustomId = link("CustomId") },
-                    GameCenterInfo = link("GameCenter") == null ? null : new UserGameCenterInfo { GameCenterId = link("GameCenter") },
-                    FacebookInfo = link("Facebook") == null ? null : new UserFacebookInfo { FacebookId = link("Facebook") } } };
+                return new GetAccountInfoResult { AccountInfo = new UserAccountInfo { TitleInfo = new UserTitleInfo { DisplayName = a.DisplayName } } };
             }, resultCallback, errorCallback);
         }
 
@@ -104,7 +98,6 @@ namespace PlayFab {
             Call(() => {
                 Account a = Player(request.PlayFabId);
                 return new GetUserDataResult {
-                    DataVersion = a.DataVersion,
                     Data = a.Data.Where(kv => Wanted(request.Keys, kv.Key) && (a == _me || kv.Value.Permission == UserDataPermission.Public))
                         .ToDictionary(kv => kv.Key, kv => new UserDataRecord { Value = kv.Value.Value, LastUpdated = kv.Value.LastUpdated, Permission = kv.Value.Permission })
                 };
@@ -119,9 +112,8 @@ namespace PlayFab {
                     else _me.Data[kv.Key] = new UserDataRecord { Value = kv.Value, LastUpdated = DateTime.UtcNow, Permission = request.Permission ?? UserDataPermission.Private };
                 }
                 foreach (string key in request.KeysToRemove ?? new List<string>()) _me.Data.Remove(key);
-                _me.DataVersion++;
                 Save();
-                return new UpdateUserDataResult { DataVersion = _me.DataVersion };
+                return new UpdateUserDataResult();
             }, resultCallback, errorCallback);
         }
 

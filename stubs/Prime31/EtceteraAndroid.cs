@@ -3,13 +3,12 @@ using System.Collections.Generic;
 
 namespace Prime31 {
     public class AndroidNotificationConfiguration {
-        public long secondsFromNow;
-        public string title, subtitle, tickerText;
+        public string title;
         public string largeIcon, smallIcon, groupKey;
         public int color;
 
         public AndroidNotificationConfiguration(long secondsFromNow, string title, string subtitle, string tickerText) {
-            this.secondsFromNow = secondsFromNow; this.title = title; this.subtitle = subtitle; this.tickerText = tickerText;
+            this.title = title;
         }
     }
 

@@ -51,9 +51,7 @@ namespace UnityEngine {
             asset.name = Path.GetFileName(path);
             return s_cache[(path, type)] = asset;
         }
-        public static T[] LoadAll<T>(string path) where T : Object => s_prefabs.Where(p => p.Key.StartsWith(path)).Select(p => Load<T>(p.Key)).Where(x => x != null).ToArray();
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
-        public static void UnloadAsset(Object asset) { }
     }
 
     public class TextAsset : Object {
@@ -62,78 +60,42 @@ namespace UnityEngine {
         public TextAsset(string text) { _bytes = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
         public string text => Encoding.UTF8.GetString(_bytes);
-        public byte[] bytes => _bytes;
         public override string ToString() => text;
     }
-
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture : Object {
         public virtual int width { get; set; } = 8;
         public virtual int height { get; set; } = 8;
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
     public class Texture2D : Texture {
         public Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public bool LoadImage(byte[] data) => data != null && data.Length > 0;
-        public void Apply() { }
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
-        public static Texture2D blackTexture => new Texture2D(4, 4);
     }
-    public class RenderTexture : Texture { }
     public class Cubemap : Texture { }
 
     public class Sprite : Object {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) => new Sprite { name = texture?.name ?? "" };
     }
 
     public class Shader : Object {
         static readonly Dictionary<string, Shader> s_shaders = new Dictionary<string, Shader>();
         public static Shader Find(string name) => s_shaders.TryGetValue(name, out var s) ? s : s_shaders[name] = new Shader { name = name };
-        public static int PropertyToID(string name) => Animator.StringToHash(name);
     }
 
     public class Material : Object {
         readonly Dictionary<string, object> _props = new Dictionary<string, object>();
         public Shader shader;
         public Material() { }
-        public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
         public Material(Material source) {
             shader = source.shader; name = source.name;
             foreach (var p in source._props) _props[p.Key] = p.Value;
         }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetFloat(string n, float v) => _props[n] = v;
         public float GetFloat(string n) => _props.TryGetValue(n, out var v) && v is float f ? f : 0f;
-        public void SetInt(string n, int v) => _props[n] = (float)v;
-        public int GetInt(string n) => (int)GetFloat(n);
-        public void SetColor(string n, Color v) => _props[n] = v;
-        public Color GetColor(string n) => _props.TryGetValue(n, out var v) && v is Color c ? c : Color.white;
         public void SetTexture(string n, Texture v) => _props[n] = v;
         public Texture GetTexture(string n) => _props.TryGetValue(n, out var v) ? v as Texture : null;
-        public bool HasProperty(string n) => _props.ContainsKey(n);
     }
-
-    public class AudioClip : Object {
-        public float length { get; set; }
-        public int samples { get; set; }
-        public int channels { get; set; } = 1;
-        public int frequency { get; set; } = 44100;
-    }
-
-    public class Font : Object { }
 
     // Web request: hands on to HttpClient; file:// URLs read the local file. The texture of any answer is a blank Texture2D.
     public class WWW : CustomYieldInstruction, IDisposable {
@@ -166,10 +128,8 @@ namespace UnityEngine {
             } catch (Exception e) { error = e.Message; }
         }
         public bool isDone => _task.IsCompleted && Time.frameCount > _frame;
-        public float progress => isDone ? 1f : 0f;
         public override bool keepWaiting => !isDone;
         public byte[] bytes { get { _task.Wait(); return _bytes; } }
-        public string text { get { _task.Wait(); return Encoding.UTF8.GetString(_bytes); } }
         public Texture2D texture => new Texture2D(8, 8) { name = Path.GetFileName(url) };
         public void Dispose() { }
     }

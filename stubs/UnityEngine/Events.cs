@@ -18,7 +18,6 @@ namespace UnityEngine.Events
         protected void RemoveCall(Delegate d) { _calls.RemoveAll(c => c.Equals(d)); }
         // Invoke walks a copy, so listeners may add or remove listeners while it runs.
         protected Delegate[] Calls() { return _calls.ToArray(); }
-        public void RemoveAllListeners() { _calls.Clear(); }
     }
 
     public class UnityEvent : UnityEventBase

@@ -19,7 +19,6 @@ namespace UnityEngine {
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { sceneHandle = SceneManager.ActiveHandle; RefreshActive(); }
-        public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
         internal GameObject(string name, bool detached) {
             this.name = name;
             Live.Add(this);
@@ -27,11 +26,9 @@ namespace UnityEngine {
         }
 
         public GameObject gameObject => this;
-        public Scene scene => new Scene(transform.root.gameObject.sceneHandle);
         public bool activeSelf { get => _activeSelf; internal set => _activeSelf = value; }
         public bool activeInHierarchy => _activeSelf && !_destroying && !destroyed &&
             (transform.parent != null ? transform.parent.gameObject.activeInHierarchy : SceneManager.IsLive(sceneHandle));
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value) {
             if (_activeSelf == value) return;
@@ -76,14 +73,11 @@ namespace UnityEngine {
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type t) => components.FirstOrDefault(c => !c.destroyed && t.IsInstanceOfType(c));
-        public bool TryGetComponent<T>(out T c) => (c = GetComponent<T>()) != null;
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
         public Component[] GetComponents(Type t) => components.Where(c => !c.destroyed && t.IsInstanceOfType(c)).ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        public Component GetComponentInChildren(Type t, bool includeInactive = false) => GetComponentsInChildren(t, includeInactive).FirstOrDefault();
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.GetComponents(t)).ToArray();
-        public T GetComponentInParent<T>() => GetComponentsInParent<T>().FirstOrDefault();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) {
             var list = new List<T>();
             for (var t = transform; t != null; t = t.parent)
@@ -94,10 +88,6 @@ namespace UnityEngine {
             if (!includeInactive && !activeInHierarchy) yield break;
             yield return this;
             foreach (var c in transform.children.ToList()) foreach (var g in c.gameObject.Tree(includeInactive)) yield return g;
-        }
-
-        public void SendMessage(string method, object arg = null) {
-            foreach (var c in components.OfType<MonoBehaviour>().ToList()) c.Send(method, arg == null ? null : new[] { arg });
         }
 
         // ---- find ----
@@ -114,9 +104,6 @@ namespace UnityEngine {
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => Live.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Live.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 
         // ---- destruction ----
         internal void DestroyNow() {
@@ -141,21 +128,14 @@ namespace UnityEngine {
 
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string t) => gameObject.tag == t;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type t) => gameObject.GetComponent(t);
-        public bool TryGetComponent<T>(out T c) => gameObject.TryGetComponent(out c);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public Component[] GetComponents(Type t) => gameObject.GetComponents(t);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type t, bool includeInactive = false) => gameObject.GetComponentInChildren(t, includeInactive);
-        public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => gameObject.GetComponentsInChildren(t, includeInactive);
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string method, object arg = null) => gameObject.SendMessage(method, arg);
 
         internal virtual bool IsEnabled => true;
         internal void Activate() {
@@ -198,7 +178,6 @@ namespace UnityEngine {
     public class MonoBehaviour : Behaviour {
         static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        public bool useGUILayout = true;
 
         internal static MethodInfo FindMessage(Type type, string name, int argc) {
             var key = (type, name, argc);
@@ -208,7 +187,6 @@ namespace UnityEngine {
                     .FirstOrDefault(m => m.Name == name && !m.IsAbstract && m.GetParameters().Length == argc);
             return s_methods[key] = mi;
         }
-        internal bool HasMessage(string name) => FindMessage(GetType(), name, 0) != null;
 
         // Calls a Unity message by name; exceptions are logged and counted, never thrown to the caller.
         internal void Send(string name, object[] args) {
@@ -227,17 +205,7 @@ namespace UnityEngine {
             co.Tick();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName) =>
-            StartCoroutine((System.Collections.IEnumerator)FindMessage(GetType(), methodName, 0).Invoke(this, null));
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(System.Collections.IEnumerator routine) { foreach (var c in coroutines.ToList()) if (c.Root == routine) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in coroutines.ToList()) c.Stop(); }
-
-        public void Invoke(string methodName, float time) => EngineHost.Invokes.Add((this, methodName, Time.time + time));
-        public void CancelInvoke() => EngineHost.Invokes.RemoveAll(i => i.Item1 == this);
-        public void CancelInvoke(string methodName) => EngineHost.Invokes.RemoveAll(i => i.Item1 == this && i.Item2 == methodName);
-        public bool IsInvoking(string methodName) => EngineHost.Invokes.Any(i => i.Item1 == this && i.Item2 == methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

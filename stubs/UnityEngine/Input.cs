@@ -5,10 +5,7 @@ namespace UnityEngine {
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch {
-        public int fingerId;
-        public Vector2 position, deltaPosition;
-        public float deltaTime;
-        public int tapCount;
+        public Vector2 position;
         public TouchPhase phase;
     }
 
@@ -30,18 +27,8 @@ namespace UnityEngine {
         public static bool GetKey(KeyCode key) => s_down.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
-        public static Vector3 mousePosition => Vector3.zero;
-        public static bool anyKey => s_down.Count > 0;
-        public static bool anyKeyDown => s_down.Count > 0;
-        public static float GetAxis(string axisName) => 0f;
         public static int touchCount => 0;
         public static Touch[] touches => s_noTouches;
-        public static Touch GetTouch(int index) => s_noTouches[index];
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static Vector3 acceleration => Vector3.zero;
     }
 
     public enum KeyCode {

@@ -11,9 +11,7 @@ namespace UnityEngine {
     public static class EngineHost {
         public static float FrameTime = 0.05f;
         public static int ExceptionCount;
-        public static Exception LastException;
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
-        internal static readonly List<(MonoBehaviour, string, float)> Invokes = new List<(MonoBehaviour, string, float)>();
         static readonly List<(Object, float)> s_destroyQueue = new List<(Object, float)>();
 
         internal static object Guard(Func<object> call) {
@@ -21,7 +19,6 @@ namespace UnityEngine {
             catch (Exception e) {
                 if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
                 ExceptionCount++;
-                LastException = e;
                 Debug.LogException(e);
                 return null;
             }
@@ -39,10 +36,6 @@ namespace UnityEngine {
             foreach (var b in Running()) if (b.enabledState && !b.started && !b.destroyed) { b.started = true; b.Send("Start", null); }
             Each("Update");
             Each("FixedUpdate");
-            foreach (var inv in Invokes.Where(i => i.Item3 <= Time.time).ToList()) {
-                Invokes.Remove(inv);
-                if (inv.Item1 != null) inv.Item1.Send(inv.Item2, null);
-            }
             foreach (var c in Coroutines.ToList()) if (!c.done && c.lastFrame != Time.frameCount) c.Tick();
             Each("LateUpdate");
             foreach (var d in s_destroyQueue.Where(d => d.Item2 <= Time.time).ToList()) {
@@ -71,7 +64,7 @@ namespace UnityEngine {
             for (int pass = 0; pass < 5 && GameObject.Live.Count > 0; pass++)   // OnDestroy may create objects: those go too
                 foreach (var g in GameObject.Live.Where(g => g.transform.parent == null).ToList()) g.DestroyNow();
             GameObject.Live.Clear();
-            Coroutines.Clear(); Invokes.Clear(); s_destroyQueue.Clear();
+            Coroutines.Clear(); s_destroyQueue.Clear();
             SceneManager.ResetAll();
             Resources.ResetAll();
             PlayerPrefs.Reload();
@@ -81,7 +74,6 @@ namespace UnityEngine {
             Social.ResetAll();
             PlayFab.PlayFabClientAPI.ResetStandIn(); Facebook.Unity.FB.ResetStandIn();   // the service sessions of the old process
             ExceptionCount = 0;
-            LastException = null;
         }
     }
 
@@ -91,10 +83,6 @@ namespace UnityEngine {
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeSinceLevelLoad { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float fixedDeltaTime => EngineHost.FrameTime * timeScale;   // FixedUpdate runs once per frame
-        public static float fixedTime => time;
-        public static float smoothDeltaTime => deltaTime;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
         static float s_levelLoadAt;
@@ -119,34 +107,16 @@ namespace UnityEngine {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction {
-        readonly float _until;
-        public WaitForSecondsRealtime(float seconds) { _until = Time.unscaledTime + seconds; }
-        public override bool keepWaiting => Time.unscaledTime < _until;
-    }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitUntil : CustomYieldInstruction {
-        readonly Func<bool> _p;
-        public WaitUntil(Func<bool> predicate) { _p = predicate; }
-        public override bool keepWaiting => !_p();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction {
-        readonly Func<bool> _p;
-        public WaitWhile(Func<bool> predicate) { _p = predicate; }
-        public override bool keepWaiting => _p();
-    }
 
     // A running coroutine: a stack of nested enumerators and what the top one waits for.
     public sealed class Coroutine : YieldInstruction {
         readonly MonoBehaviour _owner;
         readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
-        internal readonly IEnumerator Root;
         internal bool done;
         internal int lastFrame = -1;
         Coroutine _parent;   // resumes in the frame this one ends
         Func<bool> _wait;
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { _owner = owner; Root = routine; _stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { _owner = owner; _stack.Push(routine); }
 
         internal void Tick() {
             if (done) return;

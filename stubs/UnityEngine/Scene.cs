@@ -9,7 +9,6 @@ namespace UnityEngine {
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Finish() { progress = 1f; isDone = true; completed?.Invoke(this); }
     }
@@ -23,24 +22,13 @@ namespace UnityEngine.SceneManagement {
         internal Scene(int handle) { this.handle = handle; }
         SceneManager.Data D => SceneManager.Get(handle);
         public string name => D?.name ?? "";
-        public string path => D == null ? "" : "Assets/Scenes/" + D.name + ".unity";
-        public int buildIndex => D?.buildIndex ?? -1;
-        public bool isLoaded => D?.live ?? false;
-        public int rootCount => GetRootGameObjects().Length;
-        public bool IsValid() => D != null;
-        public GameObject[] GetRootGameObjects() { int h = handle; return GameObject.Live.Where(g => g.transform.parent == null && g.sceneHandle == h).ToArray(); }
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
-        public override bool Equals(object o) => o is Scene s && s.handle == handle;
-        public override int GetHashCode() => handle;
     }
 
     public static class SceneManager {
-        internal class Data { public int handle, buildIndex; public string name; public bool live; }
+        internal class Data { public int handle; public string name; public bool live; }
         internal const int DontDestroyHandle = -1;
         static readonly Dictionary<int, Data> s_scenes = new Dictionary<int, Data>();
         static readonly Dictionary<string, Action> s_builders = new Dictionary<string, Action>();
-        static readonly List<string> s_buildOrder = new List<string>();
         static readonly List<(AsyncOperation op, string name, LoadSceneMode mode)> s_pending = new List<(AsyncOperation, string, LoadSceneMode)>();
         static int s_active, s_nextHandle = 1;
 
@@ -51,13 +39,12 @@ namespace UnityEngine.SceneManagement {
         // Host hook: `build` creates the scene's objects (new GameObject / AddComponent / Instantiate); they land in that scene,
         // and get Awake/OnEnable only after the whole build returned, as Unity wakes a loaded scene.
         public static void RegisterScene(string name, Action build) {
-            if (!s_builders.ContainsKey(name)) s_buildOrder.Add(name);
             s_builders[name] = build;
         }
 
         internal static Data Get(int handle) {
             if (handle == DontDestroyHandle && !s_scenes.ContainsKey(handle))
-                s_scenes[handle] = new Data { handle = handle, name = "DontDestroyOnLoad", buildIndex = -1, live = true };
+                s_scenes[handle] = new Data { handle = handle, name = "DontDestroyOnLoad", live = true };
             return s_scenes.TryGetValue(handle, out var d) ? d : null;
         }
         internal static bool IsLive(int handle) => handle != 0 && (Get(handle)?.live ?? false);
@@ -68,23 +55,11 @@ namespace UnityEngine.SceneManagement {
             }
         }
         static Data NewScene(string name) {
-            var d = new Data { handle = s_nextHandle++, name = name, buildIndex = s_buildOrder.IndexOf(name), live = true };
+            var d = new Data { handle = s_nextHandle++, name = name, live = true };
             s_scenes[d.handle] = d;
             return d;
         }
-
-        public static int sceneCount => s_scenes.Keys.Count(h => h > 0);
-        public static int sceneCountInBuildSettings => s_buildOrder.Count;
         public static Scene GetActiveScene() => new Scene(ActiveHandle);
-        public static Scene GetSceneAt(int index) => new Scene(s_scenes.Keys.Where(h => h > 0).OrderBy(h => h).ElementAt(index));
-        public static Scene GetSceneByName(string name) => new Scene(s_scenes.Values.FirstOrDefault(d => d.handle > 0 && d.name == name)?.handle ?? 0);
-        public static bool SetActiveScene(Scene scene) {
-            if (!scene.isLoaded || scene.handle <= 0) return false;
-            var old = GetActiveScene();
-            s_active = scene.handle;
-            if (old != scene) activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
         public static void MoveGameObjectToScene(GameObject go, Scene scene) {
             go = go.transform.root.gameObject;
             go.sceneHandle = scene.handle;
@@ -93,8 +68,6 @@ namespace UnityEngine.SceneManagement {
 
         // As in Unity, the load happens at the start of the next frame (EngineHost.Step).
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneName, mode);
-        public static void LoadScene(int buildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadScene(s_buildOrder[buildIndex], mode);
-        public static AsyncOperation LoadSceneAsync(int buildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(s_buildOrder[buildIndex], mode);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) {
             if (!s_builders.ContainsKey(sceneName)) {
                 Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been registered (SceneManager.RegisterScene).");
@@ -102,13 +75,6 @@ namespace UnityEngine.SceneManagement {
             }
             var op = new AsyncOperation();
             s_pending.Add((op, sceneName, mode));
-            return op;
-        }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) {
-            var op = new AsyncOperation();
-            var s = GetSceneByName(sceneName);
-            if (s.IsValid()) Unload(s.handle);
-            op.Finish();
             return op;
         }
 
@@ -148,7 +114,7 @@ namespace UnityEngine.SceneManagement {
         }
 
         internal static void ResetAll() {
-            s_scenes.Clear(); s_builders.Clear(); s_buildOrder.Clear(); s_pending.Clear();
+            s_scenes.Clear(); s_builders.Clear(); s_pending.Clear();
             s_active = 0;
             sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
         }

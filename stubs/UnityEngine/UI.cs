@@ -52,16 +52,13 @@ namespace UnityEngine.UI
         public virtual void Select() { EventSystem.current.SetSelectedGameObject(gameObject); }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-
-        /// <summary>A click (the start sends it): fires onClick when active and interactable.</summary>
-        public void OnPointerClick(PointerEventData eventData) { if (IsActive() && interactable) onClick.Invoke(); }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
@@ -90,9 +87,6 @@ namespace UnityEngine.UI
 
         void OnEnable() { Register(); }
         void Register() { if (_group != null && _isOn && IsActive()) _group.NotifyToggleOn(this); }
-
-        /// <summary>A click (the start sends it): flips isOn when active and interactable.</summary>
-        public void OnPointerClick(PointerEventData eventData) { if (IsActive() && interactable) isOn = !isOn; }
     }
 
     public class ToggleGroup : UIBehaviour
