@@ -19,6 +19,7 @@ public class RemotePlayers : MonoBehaviour
     static RemotePlayers s_instance;
     static readonly List<int> s_finished = new List<int>();
     static string s_sent;
+    static float s_restartCount;
 
     /// <summary>room TRACK CAR TIME LAPS PLAYERS [NAME PASSWORD]: another player's room in the lobby.</summary>
     public static void AddRoom(string args)
@@ -99,9 +100,15 @@ public class RemotePlayers : MonoBehaviour
         if (!PhotonNetwork.isMasterClient) Host(PhotonNetwork.playerList);
     }
 
-    /// <summary>The remote master starts the race once every player is ready, then spawns and starts it as each step is reached by all, and restarts it once all voted.</summary>
+    /// <summary>
+    /// The remote master starts the race once every player is ready, then spawns and starts it as each step is reached by all,
+    /// and sends the restart once all voted or its wait ran out (the player's own PhotonManager counts the same 60 s).
+    /// </summary>
     static void Host(PhotonPlayer[] players)
     {
+        float restartCount = PhotonManager.Instance.RemainingTimeToRestart;
+        bool restartWaitRanOut = s_restartCount > 0 && restartCount <= 0 && s_finished.Count >= players.Length;
+        s_restartCount = restartCount;
         Func<LR, bool> allAt = step => players.All(p => (LR)Convert.ToInt32(p.CustomProperties[PhotonManager.LOADING_READY_KEY] ?? 0) == step);
         if (PhotonManager.Instance.GetCurrentRaceRoom().Status == FSGRaceRoom.State.WaitingRoom && players.All(p => Equals(p.CustomProperties[PhotonManager.READY_CHECK_KEY], true)))
         {
@@ -114,7 +121,7 @@ public class RemotePlayers : MonoBehaviour
             s_finished.Clear();
             Send("IRDSStartRace_RPC");
         }
-        else if (players.All(p => Equals(p.CustomProperties[PhotonManager.WANTS_TO_RESTART_KEY], true)) && s_sent == "IRDSStartRace_RPC") Send("RestartGameFlowTrigger_RPC");
+        else if ((restartWaitRanOut || players.All(p => Equals(p.CustomProperties[PhotonManager.WANTS_TO_RESTART_KEY], true))) && s_sent == "IRDSStartRace_RPC") Send("RestartGameFlowTrigger_RPC");
     }
 
     /// <summary>The remote master's handling of EndOfGameMessage_RPC: the finished players' ids go to every client.</summary>

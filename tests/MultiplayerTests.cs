@@ -290,7 +290,12 @@ public class MultiplayerTests : GameTest
         Run("click RestartGameButton");
         RunUntil(UIManager.UIScreen.InGame, 30);
         RunUntil(UIManager.UIScreen.EndOfGame);
-        Run("wait 4");
+
+        // No vote this time: the host's 60 s run out, and the joiner is told and leaves the room.
+        Assert.DoesNotContain("NOT ENOUGH PLAYERS", Run("wait 50"));
+        Assert.True(PhotonNetwork.inRoom);
+        Assert.Contains("NOT ENOUGH PLAYERS", Run("wait 15"));
+        Assert.False(PhotonNetwork.inRoom);
         Run("click CloseGameButton");
         Assert.Equal(UIManager.UIScreen.MultiPlayerLobby, Game.Screen);
         Assert.Equal(0, EngineHost.ExceptionCount);
