@@ -284,7 +284,7 @@ public class CareerUI : UIScreen,
             yield return Timing.WaitForSeconds(waitTimeBetweenAnimations);
             
             // Finally time to show the race button again.
-            NextCareerRaceButton.gameObject.SetActive(!animateResults);
+            NextCareerRaceButton.gameObject.SetActive(true);
             
             yield return Timing.WaitForSeconds(waitTimeBetweenAnimations);
             TORBENIASingleton<UIManager>.Instance.ShowUI(UIManager.UIScreen.CareerScreen);

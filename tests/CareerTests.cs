@@ -79,6 +79,9 @@ public class CareerTests : GameTest, IDisposable
         RaceToResults();
         EngineHost.Run(6);
         Assert.Equal("<size=11>+</size>10", PlayerRow.PointDeltaText.text);
+        // The animated results end with the next race button shown, before the career page returns.
+        for (int i = 0; i < 2000 && Game.Screen == Screen.EndOfGameCareer && !Career.NextCareerRaceButton.gameObject.activeInHierarchy; i++) EngineHost.Step();
+        Assert.Equal(Screen.EndOfGameCareer, Game.Screen);
         EngineHost.Run(20);
         Assert.Equal(Screen.CareerScreen, Game.Screen);
         Assert.Equal(new[] { "10", "8", "7", "6", "5", "4", "3", "2", "1" },
