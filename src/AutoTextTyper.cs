@@ -47,8 +47,8 @@ public class AutoTextTyper : MonoBehaviour
 
 	IEnumerator StartTextAnim(Text objText, string fullText, bool loop, float delayLoopTime, float timeBetweenCharacters, int maxCharacters)
 	{
-		// When loop is false no text is ever typed. The coroutine goes straight to cleanup.
-		while(loop)
+		// Types the text once, and again after each pause while loop is set.
+		do
 		{
 			for(int i = 0; i < fullText.Length + 1; i++)
 			{
@@ -66,7 +66,7 @@ public class AutoTextTyper : MonoBehaviour
 
 			// This pause runs after the full text is shown, before retyping from empty.
 			yield return new WaitForSeconds(delayLoopTime);
-		}
+		} while(loop);
 
 		// This removes the entry itself, so the dictionary does not keep a finished routine.
 		ResetText(objText);

@@ -117,9 +117,8 @@ public class PlayerPreferencesManager : TORBENIASingleton<PlayerPreferencesManag
 
     public void SetRaceMode(GameConstants.RaceType raceType)
     {
-        // Unlike the other setters, this does not schedule a save, so the value reaches disk only
-        // with the next save.
         Prefs.Settings.LastRaceMode = raceType;
+        SavePlayerPrefChanges();
     }
 
     public void SetAIDifficulty(GameConstants.AIDifficulty chosenAIDifficulty)

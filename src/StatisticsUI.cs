@@ -245,12 +245,7 @@ public class StatisticsUI : UIScreen
 			ThirdPlaceSlider.fillAmount = winSlidersMinValues.y * delta;
 			OthersPlaceSlider.fillAmount = winSlidersMinValues.z * delta;
 
-			// The tick sound on this row plays only while some bar is full, which is a fraction of
-			// 1 or more.
-			if (winSlidersMinValues.w >= 1.0f || winSlidersMinValues.x >= 1.0f || winSlidersMinValues.y >= 1.0f || winSlidersMinValues.z >= 1.0f)
-			{
-				FSGSingleton<AudioManager>.Instance.PlaySound(SoundNames.pointsupdate);
-			}
+			FSGSingleton<AudioManager>.Instance.PlaySound(SoundNames.pointsupdate);
 
 			yield return Timing.WaitForSeconds(TIME_STEP);
 		}

@@ -226,9 +226,8 @@ public class UIManager : FSGSingleton<UIManager>
         if (uiscreen == PreviousUIScreen)
         {
             PreviousUIScreen = PrePreviousUIScreen;
-            // This reads the value just assigned above, so after a back step both history slots
-            // hold the same screen.
-            PrePreviousUIScreen = PreviousUIScreen;
+            // The screen before that is not kept, so the history bottoms out at Home.
+            PrePreviousUIScreen = UIScreen.HomeScreen;
             CurrentUIScreen = uiscreen;
 
             FSGDebug.LogFormat("Setting UI to first layer to avoid cyclic flow. {0}", CurrentUIScreen);
@@ -539,8 +538,9 @@ public class UIManager : FSGSingleton<UIManager>
     }
 
     /// <summary>
-    /// Turns off every panel a case might enable. The top bar and the two bottom bars are not
-    /// hidden here, so each case sets them itself.
+    /// Turns off every panel a case might enable. The top bar and the bottom bar are not hidden
+    /// here, so each case sets them itself; the multiplayer bar is hidden on leaving the
+    /// multiplayer screens.
     /// </summary>
     private void HideAllUI()
     {   
@@ -569,6 +569,13 @@ public class UIManager : FSGSingleton<UIManager>
         PrivateRaceCreationUIInstance.Show(false);
         DirtOnScreenCanvas.gameObject.SetActive(false);
         LinkErrorUInstance.Show(false);
+
+        // The multiplayer frame and its bar stay up only while moving between the multiplayer screens.
+        if (CurrentUIScreen < UIScreen.MultiPlayerLobby || CurrentUIScreen > UIScreen.PrivateRaceCreation)
+        {
+            MultiplayerUIInstance.Show(false);
+            MultiPlayerBottomBarUIInstance.Show(false);
+        }
 
         // CurrentUIScreen is already the new screen when this runs, so on-screen driving controls
         // are turned off on every screen except InGame.

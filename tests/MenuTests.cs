@@ -32,6 +32,13 @@ public class MenuTests : GameTest
         Assert.Equal(-2400, menu.localPosition.x);
         Run("drag ScrollableMainMenu 500");
         Assert.Equal(Screen.MultiPlayerLobby, Game.Screen);
+        // Leaving the lobby takes its frame and bar along; coming back brings them again.
+        var frame = UIManager.Instance.MultiplayerUIInstance.MainBackgroundButton.gameObject;
+        var bar = UIManager.Instance.MultiPlayerBottomBarUIInstance.MainBackgroundButton.gameObject;
+        Run("toggle HomeScreenTab");
+        Assert.False(frame.activeSelf || bar.activeSelf);
+        Run("toggle MultiPlayerLobbyTab");
+        Assert.True(frame.activeSelf && bar.activeSelf);
 
         Run("click TopBarUI/MainBackgroundButton/AppSettingsButton");
         Assert.Equal(Screen.AppSettingsScreen, Game.Screen);
