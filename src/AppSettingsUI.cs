@@ -80,6 +80,8 @@ public class AppSettingsUI : UIScreen
     #endregion
     #endregion
 
+    CoroutineHandle _customerSupportSubmitRoutine;
+
     /// <summary>
     /// Every inspector reference is checked up front, since OnEnable and the handlers dereference
     /// them without null checks.
@@ -330,8 +332,8 @@ public class AppSettingsUI : UIScreen
     }
 
     /// <summary>
-    /// Runs under More Effective Coroutines, not a Unity coroutine, so it keeps running if the
-    /// panel is closed during the wait.
+    /// Runs under More Effective Coroutines, not a Unity coroutine; ResetCustomerSupport kills it,
+    /// so closing the panel during the wait sends nothing.
     /// </summary>
     IEnumerator<float> OnCustomerSupportSubmitClickedRoutine()
     {
@@ -396,7 +398,7 @@ public class AppSettingsUI : UIScreen
 
     void OnCustomerSupportSubmitClicked()
     {
-        Timing.RunCoroutine(OnCustomerSupportSubmitClickedRoutine());
+        _customerSupportSubmitRoutine = Timing.RunCoroutine(OnCustomerSupportSubmitClickedRoutine());
     }
 
 	void OnCustomerSupportQuitClicked(){
@@ -478,6 +480,8 @@ public class AppSettingsUI : UIScreen
 
     void ResetCustomerSupport()
     {
+        Timing.KillCoroutines(_customerSupportSubmitRoutine);
+        CustomerSupportQuitButton.interactable = true;
         ToggleSendLogsButton(true);
         // Setting a Dropdown value raises onValueChanged when the index changes, which plays the
         // click sound from the reason and feature handlers.

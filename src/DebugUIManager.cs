@@ -149,7 +149,10 @@ public class DebugUIManager : MonoBehaviour
 		{
 			PlayerPrefsLoad.onClick.RemoveListener( FSGSingleton<PlayerPreferencesManager>.Instance.LoadPlayerPrefs );
 			PlayerPrefsSave.onClick.RemoveListener( FSGSingleton<PlayerPreferencesManager>.Instance.SavePlayerPrefChanges );
+		}
 
+		if ( FSGSingleton<PlayerStatisticsManager>.Instance != null )
+		{
 			PlayerStatsLoad.onClick.RemoveListener( FSGSingleton<PlayerStatisticsManager>.Instance.LoadPlayerStatistics );
 			PlayerStatsSave.onClick.RemoveListener( FSGSingleton<PlayerStatisticsManager>.Instance.SavePlayerStatsChanges );
 		}
@@ -288,11 +291,14 @@ public class DebugUIManager : MonoBehaviour
 		};
 		FSGDebugManager.Instance.SendLogs( logSubmissionRequest );
 		// Disabled for 15 seconds after each send so repeated taps do not send duplicate
-		// submissions.
+		// submissions; the overlay may be destroyed before the wait ends.
 		SendLogsButton.interactable = false;
 		Timing.RunCoroutine( WaitThan( 15f, () =>
 		{
-			SendLogsButton.interactable = true;
+			if ( SendLogsButton != null )
+			{
+				SendLogsButton.interactable = true;
+			}
 		} ) );
 	}
 

@@ -129,7 +129,7 @@ public class GameConstants{
 	#elif fsg_platform_use_asset_pipeline
 	public static readonly string APPLICATION_VERSION_PLATFORM_SUFFIX = PLATFORM_ANDROID;
 	#elif fsg_disable_ios
-	public static readonly string APPLICATION_VERSION_PLATFORM_SUFFIX = PLATFORM_IOS;
+	public static readonly string APPLICATION_VERSION_PLATFORM_SUFFIX = PLATFORM_ANDROID;
 	#else
 	public static readonly string APPLICATION_VERSION_PLATFORM_SUFFIX = PLATFORM_IOS;
 	#endif

@@ -142,8 +142,9 @@ public class ImportSpreadSheetDataManager : FSGSingleton<ImportSpreadSheetDataMa
         if (fieldInfo.FieldType == typeof(float))
         {
             float val = 0.0f;
-            // A value that does not parse is written as 0.
-            float.TryParse(dataSet[settingsColumn], out val);
+            // The sheet always uses decimal points, whatever the device locale. A value that does
+            // not parse is written as 0.
+            float.TryParse(dataSet[settingsColumn], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val);
             fieldInfo.SetValue(driverSettingsArray[arrayIndex], val);
         }
         else if (fieldInfo.FieldType == typeof(IRDSCarControllerAI.SubTrackChooseModes))

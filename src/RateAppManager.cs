@@ -8,6 +8,7 @@ public class RateAppManager : FSGSingleton<RateAppManager>
     #region Private Fields
 
     bool _showRateMessageWhenPossible = false;
+    bool _forceRateMessage = false;
     /// <summary>
     /// Seconds accumulated since the last retry; compared against TIME_TO_CHECK_RATE_APP.
     /// </summary>
@@ -61,7 +62,7 @@ public class RateAppManager : FSGSingleton<RateAppManager>
             if (_elapsedTimeSinceLastRateAppCheck > TIME_TO_CHECK_RATE_APP)
             {
                 _elapsedTimeSinceLastRateAppCheck = 0f;
-                ShowRateApp();
+                ShowRateApp(_forceRateMessage);
             }
         }
     }
@@ -76,6 +77,7 @@ public class RateAppManager : FSGSingleton<RateAppManager>
         {
             //Because we want to be on the HomeScreen before a Review message appears
             _showRateMessageWhenPossible = true;
+            _forceRateMessage = force;
 
             // The flag is set before this check so that, away from the home screen, Update keeps
             // retrying every five seconds until the home screen is reached.

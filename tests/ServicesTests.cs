@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Prime31;
@@ -116,6 +117,13 @@ public class ServicesTests : GameTest
         Run("wait 11");
         Assert.Equal(2, EtceteraAndroid.ReviewPromptsShown.Count);
         Assert.DoesNotContain("Not showing review", log.ToString());
+
+        // A forced prompt (the debug overlay's store-rating button) away from Home, off the count, waits for Home.
+        Run("click AppSettingsButton");
+        RateAppManager.Instance.ShowRateApp(true);
+        Run("click ApplyButton");
+        Run("wait 6");
+        Assert.Equal(3, EtceteraAndroid.ReviewPromptsShown.Count);
     }
 
     [Fact]
@@ -150,5 +158,19 @@ public class ServicesTests : GameTest
         StartToHome();
         Assert.Equal(0.25f, ImportSpreadSheetDataManager.Instance.GetDriverSettings(0, 0, 0).collisionSideFactorMin);
         Assert.Equal(0, EngineHost.ExceptionCount);
+    }
+
+    [Fact]
+    public void AiTuningReadsDecimalPointsOnACommaDecimalDevice()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            StartToHome();
+            var hard = ImportSpreadSheetDataManager.Instance.GetDriverSettings(GameConstants.Tracks.Brownstown, GameConstants.CarTypes.MidgetCar, GameConstants.AIDifficulty.Hard);
+            Assert.Equal(new[] { 0.6f, 1.0f, 0.9f, 1.0f }, new[] { hard.collisionSideFactorMin, hard.CorneringSpeedFactorMin, hard.driftingThrotleFactorMin, hard.LOOKAHEAD_FACTORMin });
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 }
