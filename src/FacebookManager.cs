@@ -280,9 +280,10 @@ public class FacebookManager : FSGSingleton<FacebookManager>
         while (!www.isDone) { yield return 0; }
         if (string.IsNullOrEmpty(www.error))
         {
-            _profilePicture = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.one * 0.5f);
+            Texture2D texture = www.texture;
+            _profilePicture = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.one * 0.5f);
             UIManager.Instance.HomeScreenUIInstance.UpdateProfilePicture(_profilePicture);
-            SetState(FBState.Idle);
+            State = FBState.Idle;
         }
         else
         {

@@ -61,17 +61,19 @@ public class LinkErrorUI : UIScreen
         });
 
         // Local statistics are reset before the old account loads, so the current guest's stats do
-        // not carry over.
+        // not carry over. They are kept to be put back if the player stays on this account.
+        PlayerStatistics currentStatistics = FSGSingleton<PlayerStatisticsManager>.Instance.Statistics;
         FSGSingleton<PlayerStatisticsManager>.Instance.Statistics = new PlayerStatistics();
 
         FSGSingleton<FacebookManager>.Instance.LoginToPFbWithFB(error =>
         {
             FSGDebug.LogFormat("Error : {0}", error.Description());
 
-            // With no internet the player stays as they are. For any other error login falls back
-            // to a guest account.
+            // With no internet the player stays as they are, with their statistics. For any other
+            // error login falls back to a guest account.
             if (error == FSGErrorCode.IRV_NoInternet)
             {
+                FSGSingleton<PlayerStatisticsManager>.Instance.Statistics = currentStatistics;
                 return;
             }
 

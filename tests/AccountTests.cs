@@ -123,6 +123,26 @@ public class AccountTests : GameTest
     }
 
     [Fact]
+    public void OldAccountLoginWithoutInternetKeepsThePlayerAndTheirStats()
+    {
+        OtherPlayer("FB-10001-old", "OldDriver");
+        StartToHome();
+        string guest = Pfid;
+        PlayerStatisticsManager.Instance.AddStatistics(1, 60.25f);
+        Run("click AppSettingsButton");
+        Run("click FBLoginButton");
+        InternetReachabilityVerifier.SimulatedStatus = InternetReachabilityVerifier.Status.Offline;
+        try
+        {
+            EngineHost.Step();
+            Run("click LoginWithOldAccountButton");
+            Assert.Equal(guest, Pfid);
+            Assert.Equal(60.25f, PlayerStatisticsManager.Instance.GetDetailsFor().BestTime);
+        }
+        finally { InternetReachabilityVerifier.SimulatedStatus = InternetReachabilityVerifier.Status.NetVerified; }
+    }
+
+    [Fact]
     public void FacebookFailureFallsBackToGuestAndTheNextConnectionRetries()
     {
         Game.Start(DataFolder);
