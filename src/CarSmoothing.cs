@@ -108,10 +108,10 @@ public class CarSmoothing : MonoBehaviour
         float networkYRotation = data.BytesToFloat(ref iter);
 
         // Keeps the received steering angle within roughly plus or minus 100 degrees by shifting
-        // large values by 180.
+        // large values by 360, e.g. 340 becomes -20.
         if (Mathf.Abs(networkYRotation) > 100f)
         {
-            networkYRotation -= 180f;
+            networkYRotation -= 360f;
         }
 
         float networkFrontWheelXRotation2 = data.BytesToFloat(ref iter);

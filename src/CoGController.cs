@@ -50,7 +50,7 @@ public class CoGController : MonoBehaviour
         else
         {
             // Get the lerp time value
-            float t = Mathf.Clamp01(magnitude / MaxSlideToMoveCOG);
+            float t = Mathf.InverseLerp(MinSlideToMoveCOG, MaxSlideToMoveCOG, magnitude);
 
             _vehicleControllerInstance.centerOfMassPosition = Mathf.Lerp(DefaultCOGPosition, TargetCOGPosition, t);
             _vehicleControllerInstance.centerOfMassHeightOffset = Mathf.Lerp(DefaultCOGHeight, TargetCOGHeight, t);

@@ -222,6 +222,7 @@ public class InGameScreenUI : UIScreen {
                 LapTimeDeltaText.color = FasterLapTimeTextColor;
             } else {
                 // Behind first place
+                ShouldUpdateLapDeltaTime = false;
                 var lapTimeDifference = 0f;
 
                 // The gap compares the player's total race time with the leader's time to reach

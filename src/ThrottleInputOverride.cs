@@ -33,12 +33,13 @@ public class ThrottleInputOverride : MonoBehaviour
         // Squared speed: threshold 175 is about 13.2 m/s, 300 about 17.3 m/s.
         float velocity = _rigidBody.velocity.sqrMagnitude;
 
-        // Thresholds must rise in x; the first match wins and skips the min throttle step.
+        // Thresholds must rise in x; the first match wins and clears the min throttle.
         for (int i = 0; i < VelocityVSMaxThrottle.Length; i++)
         {
             if (velocity < VelocityVSMaxThrottle[i].x)
             {
                 _stdInput.MaxThrottle = VelocityVSMaxThrottle[i].y;
+                _stdInput.MinThrottle = 0.0f;
                 return;
             }
         }

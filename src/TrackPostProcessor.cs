@@ -83,7 +83,12 @@ public class TrackPostProcessor : MonoBehaviour
 		for(int i = 0; i < _allReflectionProbes.Length; i++)
 		{
 			// Probe textures are loaded from the same folder as the lightmaps; all loads finish
-			// before the lightmaps or probes are assigned.
+			// before the lightmaps or probes are assigned. A probe without a baked texture (realtime
+			// or unbaked) keeps none.
+			if (_allReflectionProbes[i].bakedTexture == null)
+			{
+				continue;
+			}
 			newReflectionProbTextures[i] = Resources.Load(string.Format("Lightmaps/{0}/{1}", trackName, _allReflectionProbes[i].bakedTexture.name)) as Texture; 
 		}
 

@@ -85,6 +85,7 @@ public class RaceTests : GameTest, IDisposable
         Run("toggle TimeToggleGroup/NightTimeToggle");
         Assert.Equal("DTMNight", Loader.trackToRace); // S20: the time alone rebuilds it
         Run("click TrackSelectionUI/MainBackgroundButton/ApplyButton");
+        SceneManager.sceneLoaded += (scene, mode) => new GameObject("RealtimeProbe").AddComponent<ReflectionProbe>(); // S22: no baked texture
         Start();
         Assert.Equal("DTM", SceneManager.GetActiveScene().name);
         Assert.True(GameObject.Find("NightLights").activeSelf);
@@ -92,8 +93,9 @@ public class RaceTests : GameTest, IDisposable
         Assert.Equal("SkyNight", RenderSettings.skybox.name);
         Assert.Equal("TrackNight", GameObject.Find("TrackSurface").GetComponent<Renderer>().material.mainTexture.name);
         Assert.Equal("NightSkidMaterial", UnityEngine.Object.FindObjectOfType<EVP.TireMarksRenderer>().material.name);
-        Assert.NotNull(UnityEngine.Object.FindObjectOfType<ReflectionProbe>().customBakedTexture);
+        Assert.Same(Resources.Load("Lightmaps/DTMNight/ReflectionProbe-0"), Game.Find<ReflectionProbe>("ReflectionProbe").customBakedTexture);
         Assert.Null(UnityEngine.Object.FindObjectOfType<TrackPostProcessor>());
+        Assert.Equal(0, EngineHost.ExceptionCount);
     }
 
     [Fact]
@@ -161,9 +163,29 @@ public class RaceTests : GameTest, IDisposable
         Assert.True(car.MaterialsOnCar[0].GetFloat("_blueValue") > 0);
         Assert.Equal(car.transform.position.x, car.GetComponentInChildren<IRDSCameraPosition>().transform.position.x);
         Assert.Equal(car.GetComponent<CoGController>().DefaultCOGPosition, car.GetComponent<EVP.VehicleController>().centerOfMassPosition);
-        Assert.Equal(0.5f, car.GetComponent<EVP.VehicleStandardInput>().MaxThrottle);
+        var input = car.GetComponent<EVP.VehicleStandardInput>();
+        Assert.Equal(0.5f, input.MaxThrottle);
+        car.GetComponent<Rigidbody>().velocity = new Vector3(20f, 0f, 0f);
+        EngineHost.Step();
+        Assert.Equal(0.25f, input.MinThrottle);
+        car.GetComponent<Rigidbody>().velocity = new Vector3(5f, 0f, 0f); // S14: a crash drops the speed in one step
+        EngineHost.Step();
+        Assert.Equal(0f, input.MinThrottle);
         Assert.True(UnityEngine.Object.FindObjectOfType<CrowdAudioSource>().GetComponent<AudioSource>().volume > 0);
         Assert.Equal(0, EngineHost.ExceptionCount);
+    }
+
+    [Fact]
+    public void LeaderFallingBehindSeesGapToLeader()
+    {
+        SetUp();
+        Start();
+        IRDSStatistics.CurrentCar.lapTime = 1f; // the player leads lap 1 by far...
+        for (int i = 0; i < 200 && !UIManager.Instance.InGameScreenUIInstance.ShouldUpdateLapDeltaTime; i++) EngineHost.Step();
+        IRDSStatistics.CurrentCar.lapTime = 4f; // ...then drops to last before the others cross
+        Run("wait 8");
+        Assert.Equal("<color=#ffff00ff>3</color>/5", Text("CurrentLapText"));
+        Assert.StartsWith("+", Text("LapTimeDeltaText")); // S7: the gap to the leader, not the leader's timer
     }
 
     [Fact]
