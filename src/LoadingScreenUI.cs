@@ -37,7 +37,7 @@ public class LoadingScreenUI : UIScreen
     private const float TIME_TO_LOAD_MP = 8.5f;
 
     /// <summary>
-    /// At one refresh per second, about 40 seconds pass before everyone still listed is dropped.
+    /// At one refresh per second, about 40 seconds pass before every player short of the awaited step is dropped.
     /// </summary>
     private const int ATTEMPTS_BEFORE_MP_KICK = 40;
 
@@ -246,12 +246,14 @@ public class LoadingScreenUI : UIScreen
         int activatedCount = 0;
         int spawnedCount = 0;
 
-        // This counts refreshes, not seconds. On reaching ATTEMPTS_BEFORE_MP_KICK, every remaining
-        // handler is removed.
+        // This counts refreshes, not seconds. On reaching ATTEMPTS_BEFORE_MP_KICK, every handler
+        // still short of the step being waited for is removed.
         this._counterBeforeKickNonReadyPeople++;
 
         // Remove Players that aren't ready after X amount of attempts.
         List<LoadingScreenElementHandler> toBeRemovedList = new List<LoadingScreenElementHandler>();
+        MultiplayerLoadingState readyState = this._isWaitingToActivateScene ? MultiplayerLoadingState.Loaded :
+            this._isWaitingToSpawnCar ? MultiplayerLoadingState.Activated : MultiplayerLoadingState.Spawned;
 
         // Refresh MP Handlers
         for (int i = 0; i < this._MPHandlerInstances.Count; i++)
@@ -264,10 +266,8 @@ public class LoadingScreenUI : UIScreen
             activatedCount += state >= MultiplayerLoadingState.Activated && state <= MultiplayerLoadingState.Spawned ? 1 : 0;
             spawnedCount += state == MultiplayerLoadingState.Spawned ? 1 : 0;
 
-            // Once every handler is removed, all the counts below equal zero. The waiting steps
-            // then go ahead with nobody left.
             if (this._MPHandlerInstances[i].State == MultiplayerLoadingState.Disconnected ||
-                this._counterBeforeKickNonReadyPeople >= ATTEMPTS_BEFORE_MP_KICK)
+                (this._counterBeforeKickNonReadyPeople >= ATTEMPTS_BEFORE_MP_KICK && state < readyState))
             {
                 toBeRemovedList.Add(this._MPHandlerInstances[i]);
             }

@@ -60,8 +60,7 @@ public class WaitingRoomElementHandler : MonoBehaviour
         // Only the row for the local player can send a ready state or gets PlayerColor.
         _isPlayer = photonPlayer == PhotonNetwork.player;
 
-        // A player without "RC" keeps this row's previous ready state and name, since those are
-        // set only inside this block.
+        // A player without "RC" has not set it yet, so is shown as not ready.
         if (photonPlayer.CustomProperties.ContainsKey("RC"))
         {
             ReadyCheckState = (bool)photonPlayer.CustomProperties["RC"];
@@ -71,14 +70,18 @@ public class WaitingRoomElementHandler : MonoBehaviour
             {
                 TORBENIASingleton<AudioManager>.Instance.PlaySound(SoundNames.multiplayerBell01, null);
             }
-
-            // Ready cannot be undone here: once true, the button stays off even for the local
-            // player.
-            ReadyCheckButton.interactable = _isPlayer && !ReadyCheckState;
-
-            NameText.text = photonPlayer.NickName;
-            NameText.color = _isPlayer ? PlayerColor : DefaultColor;
         }
+        else
+        {
+            ReadyCheckState = false;
+        }
+
+        // Ready cannot be undone here: once true, the button stays off even for the local
+        // player.
+        ReadyCheckButton.interactable = _isPlayer && !ReadyCheckState;
+
+        NameText.text = photonPlayer.NickName;
+        NameText.color = _isPlayer ? PlayerColor : DefaultColor;
 
         SetReadyCheckText();
 

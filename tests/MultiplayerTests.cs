@@ -184,6 +184,18 @@ public class MultiplayerTests : GameTest
     }
 
     [Fact]
+    public void APlayerNotYetReadyIsListedByName()
+    {
+        ToLobby();
+        Run("toggle CreateTab");
+        Run("click CreateRoomButton");
+        RemotePlayers.Join("Bob");
+        Object.FindObjectOfType<RemotePlayers>().enabled = false;
+        Assert.Contains("NameText: Bob", Run("wait 1"));
+        Assert.Contains("Waiting for player", Object.FindObjectsOfType<WaitingRoomElementHandler>()[1].ReadyCheckText.text);
+    }
+
+    [Fact]
     public void APeerAheadInLoadingDoesNotHoldTheOthersBack()
     {
         ToLobby();
@@ -195,6 +207,18 @@ public class MultiplayerTests : GameTest
         Run("wait 2");
         PhotonNetwork.SetRemotePlayerProperties(bob, new Hashtable { { PhotonManager.LOADING_READY_KEY, LR.Activated } });
         RunUntil(UIManager.UIScreen.InGame, 15);
+    }
+
+    [Fact]
+    public void APlayerStuckLoadingIsDroppedAndTheReadyOnesRaceOn()
+    {
+        HostRace("Bob");
+        Run("wait 1");
+        Object.FindObjectOfType<RemotePlayers>().enabled = false;
+        RunUntil(UIManager.UIScreen.InGame, 60);
+        Assert.True(PhotonNetwork.inRoom);
+        Assert.NotNull(Car(PhotonNetwork.player.NickName));
+        Assert.Null(Car("Bob"));
     }
 
     [Fact]
