@@ -19,12 +19,17 @@ public class MultiPlayerBarElement : BarElementBase
     protected override void Start()
     {
         base.Start();
-        // These static events are subscribed here with no matching unsubscribe in this class, so
-        // they keep referring to this element.
+        // These static events outlive this element, so OnDestroy unsubscribes it.
         PhotonManager.OnJoinedRoomEvent += OnPlayerJoinedRoom;
         PhotonManager.OnJoinedLobbyEvent += OnPlayerJoinedLobby;
         // Sets the starting interactable state before any join event arrives.
         RefreshState();
+    }
+
+    private void OnDestroy()
+    {
+        PhotonManager.OnJoinedRoomEvent -= OnPlayerJoinedRoom;
+        PhotonManager.OnJoinedLobbyEvent -= OnPlayerJoinedLobby;
     }
 
     protected override void SetDefaultState()
