@@ -83,11 +83,17 @@ public class MultiplayerTests : GameTest
         Assert.Contains("No races found", Run("toggle LobbyTab"));
 
         // The saved filters come back with the game: one tap turns the private-race filter off again.
+        // A track with no saved filter entry (saved before it came) still flips and shows its state.
+        PlayerPreferencesManager.Instance.Prefs.Settings.TrackFilters.RemoveAll(f => f.Track == GameConstants.Tracks.DTM);
+        PlayerPreferencesManager.Instance.SavePlayerPrefChanges();
         StartToHome();
         Run("toggle MultiPlayerLobbyTab");
         Run("room TheClip NonWingedCar SunSet 20 3 Friday 1234");
         Run("toggle FiltersTab");
         Run("toggle PrivateRaceFilter");
+        Run("toggle DTMFilter");
+        var filter = Object.FindObjectsOfType<FilterTrackElementHandler>().Single(f => f.Track == GameConstants.Tracks.DTM);
+        Assert.Same(filter.OffState, filter.OnOffToggleImage.sprite);
         Assert.Contains("1 : Friday", Run("toggle LobbyTab"));
         Assert.Equal(0, EngineHost.ExceptionCount);
     }
