@@ -155,12 +155,16 @@ public class EndOfGameUI : UIScreen
         else
         {
             // Stops the staggered reveal coroutines so they don't keep activating elements after
-            // the screen is hidden.
+            // the screen is hidden; the two they show last are shown again here, as the multiplayer
+            // layout never shows them itself.
             if (_setHotLapsResultsRoutine != null)
                 Timing.KillCoroutines(_setHotLapsResultsRoutine);
 
             if (_setSinglePlayerResultsRoutine != null)
                 Timing.KillCoroutines(_setSinglePlayerResultsRoutine);
+
+            RestartGameButton.gameObject.SetActive(true);
+            RHSBestLapTimeEverText.gameObject.SetActive(true);
 
             _elapsedTimeShowing = 0f;
             ClearMultiPlayerResults();
