@@ -83,11 +83,17 @@ public class MultiplayerTests : GameTest
         Assert.Contains("No races found", Run("toggle LobbyTab"));
 
         // The saved filters come back with the game: one tap turns the private-race filter off again.
+        // A track with no saved filter entry (saved before it came) still flips and shows its state.
+        PlayerPreferencesManager.Instance.Prefs.Settings.TrackFilters.RemoveAll(f => f.Track == GameConstants.Tracks.DTM);
+        PlayerPreferencesManager.Instance.SavePlayerPrefChanges();
         StartToHome();
         Run("toggle MultiPlayerLobbyTab");
         Run("room TheClip NonWingedCar SunSet 20 3 Friday 1234");
         Run("toggle FiltersTab");
         Run("toggle PrivateRaceFilter");
+        Run("toggle DTMFilter");
+        var filter = Object.FindObjectsOfType<FilterTrackElementHandler>().Single(f => f.Track == GameConstants.Tracks.DTM);
+        Assert.Same(filter.OffState, filter.OnOffToggleImage.sprite);
         Assert.Contains("1 : Friday", Run("toggle LobbyTab"));
         Assert.Equal(0, EngineHost.ExceptionCount);
     }
@@ -184,6 +190,18 @@ public class MultiplayerTests : GameTest
     }
 
     [Fact]
+    public void APlayerNotYetReadyIsListedByName()
+    {
+        ToLobby();
+        Run("toggle CreateTab");
+        Run("click CreateRoomButton");
+        RemotePlayers.Join("Bob");
+        Object.FindObjectOfType<RemotePlayers>().enabled = false;
+        Assert.Contains("NameText: Bob", Run("wait 1"));
+        Assert.Contains("Waiting for player", Object.FindObjectsOfType<WaitingRoomElementHandler>()[1].ReadyCheckText.text);
+    }
+
+    [Fact]
     public void APeerAheadInLoadingDoesNotHoldTheOthersBack()
     {
         ToLobby();
@@ -195,6 +213,18 @@ public class MultiplayerTests : GameTest
         Run("wait 2");
         PhotonNetwork.SetRemotePlayerProperties(bob, new Hashtable { { PhotonManager.LOADING_READY_KEY, LR.Activated } });
         RunUntil(UIManager.UIScreen.InGame, 15);
+    }
+
+    [Fact]
+    public void APlayerStuckLoadingIsDroppedAndTheReadyOnesRaceOn()
+    {
+        HostRace("Bob");
+        Run("wait 1");
+        Object.FindObjectOfType<RemotePlayers>().enabled = false;
+        RunUntil(UIManager.UIScreen.InGame, 60);
+        Assert.True(PhotonNetwork.inRoom);
+        Assert.NotNull(Car(PhotonNetwork.player.NickName));
+        Assert.Null(Car("Bob"));
     }
 
     [Fact]
