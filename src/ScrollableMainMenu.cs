@@ -258,8 +258,7 @@ public class ScrollableMainMenu : UIScreen,
 		int distanceToAnimate = Mathf.Max (1, Mathf.Abs ((int)_currentScrollableMenu - (int)scrollableMenu));
 
 		// Animate it 0.2 secs per menu screen
-		var baseTimeToAnimateMenu = 0.2f;
-		_totalTimeToAnimateMenu = baseTimeToAnimateMenu * distanceToAnimate;
+		_totalTimeToAnimateMenu = BASE_TIME_TO_ANIMATE_MENU * distanceToAnimate;
 		_shouldAnimateToTarget = true;
 		_elapsedTimeAnimatingMenu = 0;
 		_currentScrollableMenu = scrollableMenu;
