@@ -21,7 +21,7 @@ public class AudioSetupOnStartUp : MonoBehaviour
         // gives the curve at 0.5.
         float normalizedValue = Mathf.InverseLerp(0f, 100f, value);
 
-        float adjustedValue = Mathf.Lerp(-80f, 0f,
+        float adjustedValue = Mathf.Lerp(GameConstants.MIXER_MIN_VALUE, GameConstants.MIXER_MAX_VALUE,
             AudioCurve.Evaluate(normalizedValue));
 
         AudioMixerInstance.SetFloat("SFX", adjustedValue);
@@ -31,7 +31,7 @@ public class AudioSetupOnStartUp : MonoBehaviour
     {
         float normalizedValue = Mathf.InverseLerp(0f, 100f, value);
 
-        float adjustedValue = Mathf.Lerp(-80f, 0f,
+        float adjustedValue = Mathf.Lerp(GameConstants.MIXER_MIN_VALUE, GameConstants.MIXER_MAX_VALUE,
             AudioCurve.Evaluate(normalizedValue));
 
         AudioMixerInstance.SetFloat("Music", adjustedValue);
