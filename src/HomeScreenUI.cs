@@ -237,7 +237,7 @@ public class HomeScreenUI : UIScreen
 					delta = Mathf.Clamp01(timer / TIME_TO_ANIMATE_LEVELUP_FILL);
 					
 					ExpFillImage.fillAmount = Mathf.Lerp(startFillAmount , 1.0f , delta);
-					ExpValueText.text = string.Format(EXP_FORMAT, (int)Mathf.Lerp((float)startExp , (float)maxExpNeeded , delta) , maxExpNeeded);
+					ExpValueText.text = string.Format(EXP_FORMAT, (int)Mathf.Lerp(startExp , maxExpNeeded , delta) , maxExpNeeded);
 					// Sound fires every frame of the fill, not once.
 					TORBENIASingleton<AudioManager>.Instance.PlaySound(SoundNames.pointsupdate);
 					yield return 0.0f;
@@ -269,7 +269,7 @@ public class HomeScreenUI : UIScreen
 					delta = Mathf.Clamp01(timer / TIME_TO_ANIMATE_FILL);
 					
 					ExpFillImage.fillAmount = Mathf.Lerp(startFillAmount , normToLevel , delta);
-					ExpValueText.text = string.Format(EXP_FORMAT, (int)Mathf.Lerp((float)startExp , (float)currentExp , delta) , maxExpNeeded);
+					ExpValueText.text = string.Format(EXP_FORMAT, (int)Mathf.Lerp(startExp , currentExp , delta) , maxExpNeeded);
 					yield return 0.0f;
 				}
 			}
