@@ -384,7 +384,7 @@ public class AppSettingsUI : UIScreen
             }));
             FSGSingleton<AudioManager>.Instance.PlaySound(SoundNames.success);
             FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.ContactCS, new Dictionary<string, object>() { { AnalyticsConstants.State, AnalyticsConstants.Success } });
-        }, delegate (LogsServiceSubmissionResponse errorString) {
+        }, delegate (LogsServiceSubmissionResponse errorResponse) {
             CustomerSupportSendLogsScreen.SetActive(false);
             CustomerSupportQuitButton.interactable = true;
             CustomerSupportOnErrorBackground.SetActive(true);
