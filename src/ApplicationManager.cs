@@ -237,8 +237,8 @@ public class ApplicationManager : FSGSingleton<ApplicationManager>
         if (mode == GameConstants.RaceType.Career)
         {
             CareerModeManager career = CareerModeManager.Instance;
-            int drivers = career.CareerStagesDataInstance[career.PlayerCareerStatusDataInstance.SeriesId].CareerSeriesDriversAndScore.Count;
-            for (int i = 0; i < drivers; i++)
+            int driverCount = career.CareerStagesDataInstance[career.PlayerCareerStatusDataInstance.SeriesId].CareerSeriesDriversAndScore.Count;
+            for (int i = 0; i < driverCount; i++)
             {
                 FSGDriver driver = GameConstants.GetDriverDataFromRealName(career.GetDriverNameOnGridPosition(i));
                 if (driver != null)
