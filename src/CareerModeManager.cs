@@ -85,12 +85,12 @@ public class CareerModeManager : MonoBehaviour
         FSGDebug.LogWarningFormat("============ ON CAREER RACE ENDED =======");
 
         // Print results in order
-        List<IRDSCarControllerAI> toList = FSGSingleton<TrackManager>.Instance.IRDSStatisticsInstance.GetAllDriversList();
+        List<IRDSCarControllerAI> raceDrivers = FSGSingleton<TrackManager>.Instance.IRDSStatisticsInstance.GetAllDriversList();
 
         // driverScores holds names in finishing order, so index 0 is the winner. Drivers without
         // driver data are recorded as PlayerTag, which is how the player is found again later.
-        List<string> driverScores = new List<string>(toList.Count);
-        foreach(var row in toList)
+        List<string> driverScores = new List<string>(raceDrivers.Count);
+        foreach(var row in raceDrivers)
         {
             var fsgDriver = GameConstants.GetDriverData(row.GetDriverName());
 
@@ -489,9 +489,9 @@ public class CareerModeManager : MonoBehaviour
     /// Builds the enum name by concatenation. For example, WingedCar and Hard give "WingedCarHard".
     /// Every CareerSeries name must follow this pattern, or Enum.Parse throws.
     /// </summary>
-    private GameConstants.CareerSeries GetStageId(GameConstants.CarTypes CarTypes, GameConstants.AIDifficulty aiDifficulty)
+    private GameConstants.CareerSeries GetStageId(GameConstants.CarTypes carType, GameConstants.AIDifficulty aiDifficulty)
     {
-        string value = string.Format("{0}{1}", CarTypes, aiDifficulty);
+        string value = string.Format("{0}{1}", carType, aiDifficulty);
         return (GameConstants.CareerSeries)Enum.Parse(typeof(GameConstants.CareerSeries), value);
     }
 

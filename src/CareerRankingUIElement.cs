@@ -44,7 +44,7 @@ public class CareerRankingUIElement : MonoBehaviour
     private bool _isAnimatingPosition = false;
     private float _elapsedTimeAnimatingPosition = 0f;
 
-    private const float TIME_TO_ANIMATE_POsition = 0.5f;
+    private const float TIME_TO_ANIMATE_POSITION = 0.5f;
 
     private void Awake()
     {
@@ -106,7 +106,7 @@ public class CareerRankingUIElement : MonoBehaviour
             _elapsedTimeAnimatingPosition += UnityEngine.Time.deltaTime;
             if (_elapsedTimeAnimatingPosition < TIME_TO_ANIMATE_POINTS)
             {
-                transform.localPosition = Vector2.Lerp(_startingPosition, _targetPosition, _elapsedTimeAnimatingPosition / TIME_TO_ANIMATE_POsition);
+                transform.localPosition = Vector2.Lerp(_startingPosition, _targetPosition, _elapsedTimeAnimatingPosition / TIME_TO_ANIMATE_POSITION);
             }
             else
             {

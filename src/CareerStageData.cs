@@ -166,9 +166,9 @@ public class CareerStageData
         return points;
     }
 
-    private GameConstants.Driver[] GetDriversForSeries(GameConstants.CareerSeries SeriesId)
+    private GameConstants.Driver[] GetDriversForSeries(GameConstants.CareerSeries seriesId)
     {
-        switch (SeriesId)
+        switch (seriesId)
         {
             case GameConstants.CareerSeries.MidgetCarEasy:
                 return GameConstants.MidgetEasyDrivers;
@@ -194,7 +194,7 @@ public class CareerStageData
             // built.
             default:
                 // if it's not got a valid series Id then return back the easy drivers
-                FSGDebug.LogError(string.Format("Failed getting drivers for series {0}", SeriesId));
+                FSGDebug.LogError(string.Format("Failed getting drivers for series {0}", seriesId));
                 return GameConstants.MidgetEasyDrivers;
         }
     }

@@ -222,7 +222,7 @@ public class DirtScript : MonoBehaviour
 	{
 		float endValue = 1f - startValue; // if 1, clear from right
 		float currValue = startValue; // 0 ==> 1 so left to right, 1 ==> 0 = right to left
-		bool dir = startValue > endValue;
+		bool clearFromRight = startValue > endValue;
 
 		List<RectTransform> itemsToClear = new List<RectTransform>();
 		// 20 steps of 0.05 each. Clamping makes currValue land exactly on the end value, which
@@ -236,7 +236,7 @@ public class DirtScript : MonoBehaviour
 			itemsToClear.Clear();
 			foreach ( RectTransform rectTrans in _dirtOnScreen )
 			{
-				if ( dir && rectTrans.anchorMin.x >= currValue || !dir && rectTrans.anchorMin.x <= currValue )
+				if ( clearFromRight && rectTrans.anchorMin.x >= currValue || !clearFromRight && rectTrans.anchorMin.x <= currValue )
 				{
 					_dirtPooler.Enqueue( rectTrans );
 					rectTrans.gameObject.SetActive( false );

@@ -298,7 +298,7 @@ public class EndOfGameUI : UIScreen
         // restart vote instead of restarting the game directly.
         if (FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastRaceMode == GameConstants.RaceType.MultiPlayer)
         {
-            IRDSCarControllerAI IRDSePlayerCar = IRDSStatistics.CurrentCar;
+            IRDSCarControllerAI playerCar = IRDSStatistics.CurrentCar;
 
             // Assistant Others Players Clear
             foreach (var otherPlayer in FSGSingleton<IRDSManagerFSGAssistant>.Instance.OtherPlayers)
@@ -310,7 +310,7 @@ public class EndOfGameUI : UIScreen
             FSGSingleton<TrackManager>.Instance.IRDSCarCameraInstance.target = null;
 
             //Player Car Clear
-            IRDSPlaceCars.instance.RemoveCar(IRDSePlayerCar, false);
+            IRDSPlaceCars.instance.RemoveCar(playerCar, false);
 
             FSGSingleton<UIManager>.Instance.InGameScreenUIInstance.TrackerManagerInstance.Cleanup();
 

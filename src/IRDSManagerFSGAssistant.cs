@@ -107,13 +107,13 @@ public class IRDSManagerFSGAssistant : FSGSingleton<IRDSManagerFSGAssistant>
             AIAPI enemy = carGameObject.AddComponent<AIAPI>();
             UIManager.Instance.InGameScreenUIInstance.AddTracker(enemy);
 
-            Texture driverSprite = null;
+            Texture driverTexture = null;
 
             // The AI driver name must exactly match a Driver enum name, or Enum.Parse throws.
             GameConstants.Driver aiDriver = (GameConstants.Driver)System.Enum.Parse(typeof(GameConstants.Driver), ( enemy.GetComponent<IRDSCarControllerAI>() ).driverName);
-            driverSprite = GameConstants.GetDriverResource(aiDriver,PlayerPreferencesManager.Instance.Prefs.Cars.LastPlayedCarType);
+            driverTexture = GameConstants.GetDriverResource(aiDriver,PlayerPreferencesManager.Instance.Prefs.Cars.LastPlayedCarType);
             enemy.name = GameConstants.GetDriverData(aiDriver).RealName;
-            enemy.SetTexturesTo(driverSprite);
+            enemy.SetTexturesTo(driverTexture);
             OtherPlayers.Add(enemy);
         }
 

@@ -289,13 +289,13 @@ public class InGameScreenUI : UIScreen {
     /// Called when the player presses the visor button to clean the visor
     /// </summary>
     private void OnVisorButtonClick() {
-        var state = FSGSingleton<PlayerAPI>.Instance.DirtScriptInstance.TryCleanScreen();
+        var remainingVisorUses = FSGSingleton<PlayerAPI>.Instance.DirtScriptInstance.TryCleanScreen();
         FSGSingleton<AudioManager>.Instance.PlaySound(SoundNames.tearoff, null);
         FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.PressCleanVisorButton, null);
 
         // Once TryCleanScreen returns zero or less the button is disabled, which also stops the
         // Space key shortcut in Update.
-        if (state <= 0) {
+        if (remainingVisorUses <= 0) {
             VisorButton.interactable = false;
         }
     }

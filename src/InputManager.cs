@@ -121,10 +121,10 @@ public class InputManager : FSGSingleton<InputManager>
 		}
 
 		if (!_isInputField.ContainsKey (EventSystem.current.currentSelectedGameObject)) {
-			InputField IF = EventSystem.current.currentSelectedGameObject.GetComponent<InputField> ();
-			_isInputField.Add (EventSystem.current.currentSelectedGameObject, IF);
+			InputField inputField = EventSystem.current.currentSelectedGameObject.GetComponent<InputField> ();
+			_isInputField.Add (EventSystem.current.currentSelectedGameObject, inputField);
 
-			if (IF == null) {
+			if (inputField == null) {
 				EventSystem.current.SetSelectedGameObject (null);
 			}
 
@@ -181,10 +181,10 @@ public class InputManager : FSGSingleton<InputManager>
 
 
 				if (!_isInputField.ContainsKey (EventSystem.current.currentSelectedGameObject)) {
-					InputField IF = EventSystem.current.currentSelectedGameObject.GetComponent<InputField> ();
-					_isInputField.Add (EventSystem.current.currentSelectedGameObject, IF);
+					InputField inputField = EventSystem.current.currentSelectedGameObject.GetComponent<InputField> ();
+					_isInputField.Add (EventSystem.current.currentSelectedGameObject, inputField);
 
-					if(IF == null) {
+					if(inputField == null) {
 						EventSystem.current.SetSelectedGameObject (newCurrentGameObject);
 					}
 				} else {

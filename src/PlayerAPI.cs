@@ -177,11 +177,11 @@ public class PlayerAPI : FSGSingleton<PlayerAPI>
     /// </summary>
     public IEnumerable<KeyValuePair<int, float>> GetLastLaps(int numberOfLaps)
     {
-        int highest = Mathf.Max(0, (_lapTimesDictionary.Count - numberOfLaps));
+        int firstLapIndex = Mathf.Max(0, (_lapTimesDictionary.Count - numberOfLaps));
         int nOfLaps = Mathf.Min(_lapTimesDictionary.Count, numberOfLaps);
         Dictionary<int, float> lastLapDict = new Dictionary<int, float>(nOfLaps);
 
-        for (int i = highest; i < (highest + nOfLaps); i++)
+        for (int i = firstLapIndex; i < (firstLapIndex + nOfLaps); i++)
         {
             // Assumes keys run 1..Count without gaps; a missing key throws.
             lastLapDict.Add((i + 1), _lapTimesDictionary[i + 1]);

@@ -12,9 +12,9 @@ public class PlayerCareerStatusData
     /// <summary>
     /// Both directions use the same serializer strategy so saved data reads back the same way.
     /// </summary>
-    public static string SerializeToJson(PlayerCareerStatusData careerStageData)
+    public static string SerializeToJson(PlayerCareerStatusData playerCareerStatusData)
     {
-        return JsonWrapper.SerializeObject(careerStageData, new TORBENIASerializerStrategy());
+        return JsonWrapper.SerializeObject(playerCareerStatusData, new TORBENIASerializerStrategy());
     }
 
     public static PlayerCareerStatusData DeserializeFromJson(string jsonString)

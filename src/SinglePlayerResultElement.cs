@@ -19,13 +19,13 @@ public class SinglePlayerResultElement : MonoBehaviour
         this.CheckReferenceSet(FinishPositionText);
     }
 
-    public void SetValues(Sprite sprite, int finishPosition, string driverName, float bestLapTimeText)
+    public void SetValues(Sprite sprite, int finishPosition, string driverName, float bestLapTime)
     {
         BgImage.sprite = sprite;
         DriverNameText.text = driverName;
         FinishPositionText.text = finishPosition.ToString();
         // A best lap of zero or less is shown as "DNF".
-        BestLapTimeText.text = bestLapTimeText <= 0 ? "DNF" : RaceHelpers.FormatTime(bestLapTimeText);
+        BestLapTimeText.text = bestLapTime <= 0 ? "DNF" : RaceHelpers.FormatTime(bestLapTime);
 
         gameObject.SetActive(true);
     }

@@ -232,8 +232,8 @@ public class TrackSelectionUI : UIScreen, InputManager.IInputHandler
         if (indexInHierachy > 0)
             indexInHierachy--;
 
-        var transform = current.parent.GetChild(indexInHierachy);
-        transform.GetComponent<Toggle>().isOn = true;
+        var targetTrack = current.parent.GetChild(indexInHierachy);
+        targetTrack.GetComponent<Toggle>().isOn = true;
         SetCurrentTrackPosition(indexInHierachy);
     }
 
@@ -246,8 +246,8 @@ public class TrackSelectionUI : UIScreen, InputManager.IInputHandler
         if (indexInHierachy < current.parent.childCount - 1)
             indexInHierachy ++;
 
-        var transform = current.parent.GetChild(indexInHierachy);
-        transform.GetComponent<Toggle>().isOn = true;
+        var targetTrack = current.parent.GetChild(indexInHierachy);
+        targetTrack.GetComponent<Toggle>().isOn = true;
         SetCurrentTrackPosition(indexInHierachy);
     }
 

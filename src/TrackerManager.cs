@@ -105,9 +105,9 @@ public class TrackerManager : MonoBehaviour
         {
             // The remaining cars may now hold different positions, so every slot is hidden and
             // only current positions are shown again.
-            foreach (TrackerOHD o in TrackerOHDs)
+            foreach (TrackerOHD trackerOHD in TrackerOHDs)
             {
-                o.SetAlpha(0.0f);   //if a player leaves the race, all OHDs need to be updated
+                trackerOHD.SetAlpha(0.0f);   //if a player leaves the race, all OHDs need to be updated
             }
         }
 
@@ -138,9 +138,9 @@ public class TrackerManager : MonoBehaviour
             float yOffset = YOffsetByDistanceCurve.Evaluate(distanceBetweenCars);
             // The curve value scales the per-car-type height, so markers rise or sink with
             // distance.
-            Vector3 trackerOffset = (ObjectToTrack.transform.position + (_trackerOffset * yOffset));
+            Vector3 trackerPosition = (ObjectToTrack.transform.position + (_trackerOffset * yOffset));
             //set point above player
-            Vector3 screenPos = _mainCamera.WorldToScreenPoint(trackerOffset);
+            Vector3 screenPos = _mainCamera.WorldToScreenPoint(trackerPosition);
             //if the outline is behind the camera, we must set alpha to 0.0f so it doesn't render 
             if (screenPos.z < 0.0f)
             {
@@ -150,7 +150,7 @@ public class TrackerManager : MonoBehaviour
 
             // Measured again from the raised marker point, so the fade uses the point that is
             // actually drawn.
-            distanceBetweenCars = Vector3.Distance(trackerOffset, _mainCamera.transform.position);
+            distanceBetweenCars = Vector3.Distance(trackerPosition, _mainCamera.transform.position);
             float newAlpha = AlphaFalloffCurve.Evaluate(distanceBetweenCars);
 
 
