@@ -165,7 +165,7 @@ public class CareerModeManager : MonoBehaviour
                     TimesCompletedCareerMode++;
                     CurrentCareerStatus = CareerStatus.CompletedFullCareer;
                     SaveCompletedFullCareerMode();
-                    FSGSingleton<ExperienceManager>.Instance.AddPlayerExp(250);
+                    FSGSingleton<ExperienceManager>.Instance.AddPlayerExp(GameConstants.XPToGrantOnTotalCareerCompletion);
 
                     FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.CompletedFullCareerMode, null);
                 }
@@ -184,7 +184,7 @@ public class CareerModeManager : MonoBehaviour
                     CareerStagesDataInstance[PlayerCareerStatusDataInstance.SeriesId].InitSeries(PlayerCareerStatusDataInstance.SeriesId);
 
                     CurrentCareerStatus = CareerStatus.CompletedSeries;
-                    FSGSingleton<ExperienceManager>.Instance.AddPlayerExp(100);
+                    FSGSingleton<ExperienceManager>.Instance.AddPlayerExp(GameConstants.XPToGrantOnSeriesCompletion);
                     FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.CompletedCareerSeries, finishedSeries);
                 }
             }

@@ -136,7 +136,7 @@ public class CareerRankingUIElement : MonoBehaviour
 
         // "(Player)" is the key that marks the human driver; it must match the key added by
         // CareerStageData.InitSeries.
-        bool isPlayer = (string.Equals(driverName, "(Player)"));
+        bool isPlayer = (string.Equals(driverName, CareerModeManager.PlayerTag));
 
         _nameOutline.enabled = !isPlayer;
         DriverNameText.text = isPlayer ? PlayerPreferencesManager.Instance.Prefs.Settings.PlayerName : driverName;

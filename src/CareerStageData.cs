@@ -62,7 +62,7 @@ public class CareerStageData
         var drivers = GetDriversForSeries( seriesId);
 
         // The player is added first under the fixed "(Player)" key used by the UI rows.
-        CareerSeriesDriversAndScore.Add("(Player)", 0);
+        CareerSeriesDriversAndScore.Add(CareerModeManager.PlayerTag, 0);
 
         foreach (var driverConstant in drivers)
         {

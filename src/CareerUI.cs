@@ -386,7 +386,7 @@ public class CareerUI : UIScreen,
                     bool isPlayer = string.Equals(driverName, myPlayerName);
 
                     if(isPlayer)
-                        currentPositionElement.AnimatePoints(currentStageResults["(Player)"]);
+                        currentPositionElement.AnimatePoints(currentStageResults[CareerModeManager.PlayerTag]);
                     else
                         currentPositionElement.AnimatePoints(currentStageResults[driverName]);
                 }

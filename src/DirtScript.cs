@@ -43,10 +43,10 @@ public class DirtScript : MonoBehaviour
 
 		_collisionEvents = new List<ParticleCollisionEvent>();
 
-		int calculatedRemainingUses = FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastLapsCount / 5;
+		int calculatedRemainingUses = FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastLapsCount / GameConstants.NUMBER_LAPS_TO_ADD_TEAR_OFF;
 		// Visor uses equal one per five of the last lap count, with a floor of 6. For example, 40
 		// laps give 8 uses and 10 laps give 6.
-		RemainingVisorUses = Mathf.Max( 6, calculatedRemainingUses );
+		RemainingVisorUses = Mathf.Max( GameConstants.MIN_NUMBER_OF_TEAR_OFFS, calculatedRemainingUses );
 	}
 
 	void Start()

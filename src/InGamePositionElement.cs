@@ -34,7 +34,7 @@ public class InGamePositionElement : MonoBehaviour
 		// "-" marks an empty slot, which is never tagged as disconnected. Any other name in a
 		// multiplayer race counts as disconnected until it is found in Photon's current player
 		// list.
-		bool disconnectedPlayer = isMultiplayerRace && driverName != "-";
+		bool disconnectedPlayer = isMultiplayerRace && driverName != InGameScreenUI.EMPTY_DRIVER_NAME;
 		if (disconnectedPlayer) // in a multiplayer race and not empty position
 		{
 			// this avoids a bug where other driver names become "disconnected"

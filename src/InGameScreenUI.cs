@@ -375,13 +375,13 @@ public class InGameScreenUI : UIScreen {
 
         for (var i = 0; i < activeEntries; i++) {
             if (i < activeCardsCountMax) {
-                var driverName = isMultiplayer ? "-" : RaceHelpers.GetDriverOnGridPos(i);
+                var driverName = isMultiplayer ? EMPTY_DRIVER_NAME : RaceHelpers.GetDriverOnGridPos(i);
                 InGamePositionElements[i].SetValues(i + 1, driverName);
             } else {
                 // Maps card i to grid slot counted from the end, e.g. 10 racers with 8 cards puts
                 // card 3 on slot 5, shown as 6th.
                 var gridPos = playerCount - (activeEntries - i);
-                var driverName = isMultiplayer ? "-" : RaceHelpers.GetDriverOnGridPos(gridPos);
+                var driverName = isMultiplayer ? EMPTY_DRIVER_NAME : RaceHelpers.GetDriverOnGridPos(gridPos);
                 InGamePositionElements[i].SetValues(gridPos + 1, driverName);
 
             }

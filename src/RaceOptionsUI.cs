@@ -89,8 +89,8 @@ public class RaceOptionsUI : UIScreen
 		this.CheckReferenceSet(SlidersLayoutElement);
         // Laps run from 5 to 100; OnLapsValueChanged also snaps to multiples of 5 inside this
         // range.
-        LapsSlider.minValue = 5;   
-        LapsSlider.maxValue = 100; 
+        LapsSlider.minValue = GameConstants.MIN_LAP_VALUE;   
+        LapsSlider.maxValue = GameConstants.MAX_LAP_VALUE; 
     }
 
     private void OnEnable()
@@ -243,7 +243,7 @@ public class RaceOptionsUI : UIScreen
     {
         // Rounds to the nearest multiple of 5 and clamps to 5 to 100, e.g. 23 becomes 25 and 102
         // becomes 100.
-        int clampedNumber = Mathf.Clamp(Mathf.RoundToInt(lapsValue / 5) * 5, 5, 100);
+        int clampedNumber = Mathf.Clamp(Mathf.RoundToInt(lapsValue / 5) * 5, GameConstants.MIN_LAP_VALUE, GameConstants.MAX_LAP_VALUE);
         FSGSingleton<PlayerPreferencesManager>.Instance.SetNumberOfLaps(clampedNumber);
 
         // Writing the snapped value back fires this handler once more; the second pass yields the
