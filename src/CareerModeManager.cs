@@ -468,8 +468,7 @@ public class CareerModeManager : MonoBehaviour
                 GameConstants.CareerSeries careerSeriesId = GetStageId((GameConstants.CarTypes)i, (GameConstants.AIDifficulty)j);
                 if (data != null && data.ContainsKey(careerSeriesId.ToString()))
                 {
-                    CareerStageData careerStageData = new CareerStageData();
-                    careerStageData = CareerStageData.DeserializeFromJson(data[careerSeriesId.ToString()].Value);
+                    CareerStageData careerStageData = CareerStageData.DeserializeFromJson(data[careerSeriesId.ToString()].Value);
                     // Saved stages are keyed by the SeriesId inside the JSON rather than by the
                     // record key. A record whose contents name another series will make a later
                     // Add throw on the duplicate.

@@ -104,7 +104,7 @@ public class CareerStageData
     /// </summary>
     public static string SerializeToJson(CareerStageData careerStageData)
     {
-        return JsonWrapper.SerializeObject(careerStageData, new FSGSerializerStrategy()).ToString();
+        return JsonWrapper.SerializeObject(careerStageData, new FSGSerializerStrategy());
     }
 
     public static CareerStageData DeserializeFromJson(string jsonString)

@@ -241,7 +241,7 @@ public class InputManager : FSGSingleton<InputManager>
 	{
 
 		if (_isSwipe && gestureTime < MAX_SWIPE_TIME && gestureDist > MIN_SWIPE_DIST) {
-			Vector2 swipe = (Vector2)touchPosition - _fingerStartPos;
+			Vector2 swipe = touchPosition - _fingerStartPos;
 
 			Vector3 dir;
 

@@ -68,7 +68,7 @@ public class TrackerOHD : MonoBehaviour
     {
         // Width grows linearly from 40 at 5 characters to 145 at 27; e.g. 16 characters gives 40 +
         // 11/22 * 105 = 92.5.
-        _newPlayerNameWidth = MIN_NAMEPLATE_LENGTH + (((float)playerName.Length - MIN_CHARS_IN_NAME) / ((float)(MAX_CHARS_IN_NAME - MIN_CHARS_IN_NAME)) * (MAX_NAMEPLATE_LENGTH - MIN_NAMEPLATE_LENGTH)); 
+        _newPlayerNameWidth = MIN_NAMEPLATE_LENGTH + (((float)playerName.Length - MIN_CHARS_IN_NAME) / (MAX_CHARS_IN_NAME - MIN_CHARS_IN_NAME) * (MAX_NAMEPLATE_LENGTH - MIN_NAMEPLATE_LENGTH)); 
         _newPlayerNameWidth = Mathf.Max(_newPlayerNameWidth, MIN_NAMEPLATE_LENGTH);
         _newPlayerNameWidth = Mathf.Min(_newPlayerNameWidth, MAX_NAMEPLATE_LENGTH);
 
