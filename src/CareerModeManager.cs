@@ -85,12 +85,12 @@ public class CareerModeManager : MonoBehaviour
         FSGDebug.LogWarningFormat("============ ON CAREER RACE ENDED =======");
 
         // Print results in order
-        List<IRDSCarControllerAI> toList = FSGSingleton<TrackManager>.Instance.IRDSStatisticsInstance.GetAllDriversList();
+        List<IRDSCarControllerAI> raceDrivers = FSGSingleton<TrackManager>.Instance.IRDSStatisticsInstance.GetAllDriversList();
 
         // driverScores holds names in finishing order, so index 0 is the winner. Drivers without
         // driver data are recorded as PlayerTag, which is how the player is found again later.
-        List<string> driverScores = new List<string>(toList.Count);
-        foreach(var row in toList)
+        List<string> driverScores = new List<string>(raceDrivers.Count);
+        foreach(var row in raceDrivers)
         {
             var fsgDriver = GameConstants.GetDriverData(row.GetDriverName());
 
@@ -165,7 +165,7 @@ public class CareerModeManager : MonoBehaviour
                     TimesCompletedCareerMode++;
                     CurrentCareerStatus = CareerStatus.CompletedFullCareer;
                     SaveCompletedFullCareerMode();
-                    FSGSingleton<ExperienceManager>.Instance.AddPlayerExp(250);
+                    FSGSingleton<ExperienceManager>.Instance.AddPlayerExp(GameConstants.XPToGrantOnTotalCareerCompletion);
 
                     FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.CompletedFullCareerMode, null);
                 }
@@ -184,7 +184,7 @@ public class CareerModeManager : MonoBehaviour
                     CareerStagesDataInstance[PlayerCareerStatusDataInstance.SeriesId].InitSeries(PlayerCareerStatusDataInstance.SeriesId);
 
                     CurrentCareerStatus = CareerStatus.CompletedSeries;
-                    FSGSingleton<ExperienceManager>.Instance.AddPlayerExp(100);
+                    FSGSingleton<ExperienceManager>.Instance.AddPlayerExp(GameConstants.XPToGrantOnSeriesCompletion);
                     FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.CompletedCareerSeries, finishedSeries);
                 }
             }
@@ -468,8 +468,7 @@ public class CareerModeManager : MonoBehaviour
                 GameConstants.CareerSeries careerSeriesId = GetStageId((GameConstants.CarTypes)i, (GameConstants.AIDifficulty)j);
                 if (data != null && data.ContainsKey(careerSeriesId.ToString()))
                 {
-                    CareerStageData careerStageData = new CareerStageData();
-                    careerStageData = CareerStageData.DeserializeFromJson(data[careerSeriesId.ToString()].Value);
+                    CareerStageData careerStageData = CareerStageData.DeserializeFromJson(data[careerSeriesId.ToString()].Value);
                     // Saved stages are keyed by the SeriesId inside the JSON rather than by the
                     // record key. A record whose contents name another series will make a later
                     // Add throw on the duplicate.
@@ -489,9 +488,9 @@ public class CareerModeManager : MonoBehaviour
     /// Builds the enum name by concatenation. For example, WingedCar and Hard give "WingedCarHard".
     /// Every CareerSeries name must follow this pattern, or Enum.Parse throws.
     /// </summary>
-    private GameConstants.CareerSeries GetStageId(GameConstants.CarTypes CarTypes, GameConstants.AIDifficulty aiDifficulty)
+    private GameConstants.CareerSeries GetStageId(GameConstants.CarTypes carType, GameConstants.AIDifficulty aiDifficulty)
     {
-        string value = string.Format("{0}{1}", CarTypes, aiDifficulty);
+        string value = string.Format("{0}{1}", carType, aiDifficulty);
         return (GameConstants.CareerSeries)Enum.Parse(typeof(GameConstants.CareerSeries), value);
     }
 

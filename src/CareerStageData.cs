@@ -62,7 +62,7 @@ public class CareerStageData
         var drivers = GetDriversForSeries( seriesId);
 
         // The player is added first under the fixed "(Player)" key used by the UI rows.
-        CareerSeriesDriversAndScore.Add("(Player)", 0);
+        CareerSeriesDriversAndScore.Add(CareerModeManager.PlayerTag, 0);
 
         foreach (var driverConstant in drivers)
         {
@@ -104,7 +104,7 @@ public class CareerStageData
     /// </summary>
     public static string SerializeToJson(CareerStageData careerStageData)
     {
-        return JsonWrapper.SerializeObject(careerStageData, new FSGSerializerStrategy()).ToString();
+        return JsonWrapper.SerializeObject(careerStageData, new FSGSerializerStrategy());
     }
 
     public static CareerStageData DeserializeFromJson(string jsonString)
@@ -166,9 +166,9 @@ public class CareerStageData
         return points;
     }
 
-    private GameConstants.Driver[] GetDriversForSeries(GameConstants.CareerSeries SeriesId)
+    private GameConstants.Driver[] GetDriversForSeries(GameConstants.CareerSeries seriesId)
     {
-        switch (SeriesId)
+        switch (seriesId)
         {
             case GameConstants.CareerSeries.MidgetCarEasy:
                 return GameConstants.MidgetEasyDrivers;
@@ -194,7 +194,7 @@ public class CareerStageData
             // built.
             default:
                 // if it's not got a valid series Id then return back the easy drivers
-                FSGDebug.LogError(string.Format("Failed getting drivers for series {0}", SeriesId));
+                FSGDebug.LogError(string.Format("Failed getting drivers for series {0}", seriesId));
                 return GameConstants.MidgetEasyDrivers;
         }
     }

@@ -43,10 +43,10 @@ public class DirtScript : MonoBehaviour
 
 		_collisionEvents = new List<ParticleCollisionEvent>();
 
-		int calculatedRemainingUses = FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastLapsCount / 5;
+		int calculatedRemainingUses = FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastLapsCount / GameConstants.NUMBER_LAPS_TO_ADD_TEAR_OFF;
 		// Visor uses equal one per five of the last lap count, with a floor of 6. For example, 40
 		// laps give 8 uses and 10 laps give 6.
-		RemainingVisorUses = Mathf.Max( 6, calculatedRemainingUses );
+		RemainingVisorUses = Mathf.Max( GameConstants.MIN_NUMBER_OF_TEAR_OFFS, calculatedRemainingUses );
 	}
 
 	void Start()
@@ -222,7 +222,7 @@ public class DirtScript : MonoBehaviour
 	{
 		float endValue = 1f - startValue; // if 1, clear from right
 		float currValue = startValue; // 0 ==> 1 so left to right, 1 ==> 0 = right to left
-		bool dir = startValue > endValue;
+		bool clearFromRight = startValue > endValue;
 
 		List<RectTransform> itemsToClear = new List<RectTransform>();
 		// 20 steps of 0.05 each. Clamping makes currValue land exactly on the end value, which
@@ -236,7 +236,7 @@ public class DirtScript : MonoBehaviour
 			itemsToClear.Clear();
 			foreach ( RectTransform rectTrans in _dirtOnScreen )
 			{
-				if ( dir && rectTrans.anchorMin.x >= currValue || !dir && rectTrans.anchorMin.x <= currValue )
+				if ( clearFromRight && rectTrans.anchorMin.x >= currValue || !clearFromRight && rectTrans.anchorMin.x <= currValue )
 				{
 					_dirtPooler.Enqueue( rectTrans );
 					rectTrans.gameObject.SetActive( false );

@@ -289,13 +289,13 @@ public class InGameScreenUI : UIScreen {
     /// Called when the player presses the visor button to clean the visor
     /// </summary>
     private void OnVisorButtonClick() {
-        var state = FSGSingleton<PlayerAPI>.Instance.DirtScriptInstance.TryCleanScreen();
+        var remainingVisorUses = FSGSingleton<PlayerAPI>.Instance.DirtScriptInstance.TryCleanScreen();
         FSGSingleton<AudioManager>.Instance.PlaySound(SoundNames.tearoff, null);
         FSGSingleton<AnalyticsManager>.Instance.SendCustomEvent(AnalyticsConstants.PressCleanVisorButton, null);
 
         // Once TryCleanScreen returns zero or less the button is disabled, which also stops the
         // Space key shortcut in Update.
-        if (state <= 0) {
+        if (remainingVisorUses <= 0) {
             VisorButton.interactable = false;
         }
     }
@@ -375,13 +375,13 @@ public class InGameScreenUI : UIScreen {
 
         for (var i = 0; i < activeEntries; i++) {
             if (i < activeCardsCountMax) {
-                var driverName = isMultiplayer ? "-" : RaceHelpers.GetDriverOnGridPos(i);
+                var driverName = isMultiplayer ? EMPTY_DRIVER_NAME : RaceHelpers.GetDriverOnGridPos(i);
                 InGamePositionElements[i].SetValues(i + 1, driverName);
             } else {
                 // Maps card i to grid slot counted from the end, e.g. 10 racers with 8 cards puts
                 // card 3 on slot 5, shown as 6th.
                 var gridPos = playerCount - (activeEntries - i);
-                var driverName = isMultiplayer ? "-" : RaceHelpers.GetDriverOnGridPos(gridPos);
+                var driverName = isMultiplayer ? EMPTY_DRIVER_NAME : RaceHelpers.GetDriverOnGridPos(gridPos);
                 InGamePositionElements[i].SetValues(gridPos + 1, driverName);
 
             }
