@@ -103,8 +103,8 @@ public class CarSmoothing : MonoBehaviour
 
         _targetPosition = data.BytesToVector3(ref iter);
         _targetRotation = data.BytesToQuaternion(ref iter);
-        float networkFrontWheelXRotation = data.BytesToFloat(ref iter);
-        float networkBackWheelXRotation = data.BytesToFloat(ref iter);
+        float networkWheel0XRotation = data.BytesToFloat(ref iter);
+        float networkWheel1XRotation = data.BytesToFloat(ref iter);
         float networkYRotation = data.BytesToFloat(ref iter);
 
         // Keeps the received steering angle within roughly plus or minus 100 degrees by shifting
@@ -114,30 +114,30 @@ public class CarSmoothing : MonoBehaviour
             networkYRotation -= 360f;
         }
 
-        float networkFrontWheelXRotation2 = data.BytesToFloat(ref iter);
-        float networkBackWheelXRotation2 = data.BytesToFloat(ref iter);
+        float networkWheel2XRotation = data.BytesToFloat(ref iter);
+        float networkWheel3XRotation = data.BytesToFloat(ref iter);
         Vector3 networkVelocity = data.BytesToVector3(ref iter);
 
-        float ddftFL = data.BytesToFloat(ref iter);
-        float ddftFR = data.BytesToFloat(ref iter);
-        float ddftBL = data.BytesToFloat(ref iter);
-        float ddftBR = data.BytesToFloat(ref iter);
+        float frontDownforce = data.BytesToFloat(ref iter);
+        float rearDownforce = data.BytesToFloat(ref iter);
+        float wheel0Slip = data.BytesToFloat(ref iter);
+        float wheel1Slip = data.BytesToFloat(ref iter);
 
-        float futFL = data.BytesToFloat(ref iter);
-        float futFR = data.BytesToFloat(ref iter);
+        float wheel2Slip = data.BytesToFloat(ref iter);
+        float wheel3Slip = data.BytesToFloat(ref iter);
 
         // Body velocity is the last field written, so it is read last.
         _currentVelocity = data.BytesToVector3(ref iter);
 
-        this.SetWheelLocalEuler(0, networkFrontWheelXRotation, networkYRotation);
-        this.SetWheelLocalEuler(1, networkBackWheelXRotation, networkYRotation);
-        this.SetWheelLocalEuler(2, networkFrontWheelXRotation2);
-        this.SetWheelLocalEuler(3, networkBackWheelXRotation2);
+        this.SetWheelLocalEuler(0, networkWheel0XRotation, networkYRotation);
+        this.SetWheelLocalEuler(1, networkWheel1XRotation, networkYRotation);
+        this.SetWheelLocalEuler(2, networkWheel2XRotation);
+        this.SetWheelLocalEuler(3, networkWheel3XRotation);
 
-        this.UpdateNetworkedWheelData(_vehicleController.wheelData[0], networkVelocity, ddftFL, ddftBL);
-        this.UpdateNetworkedWheelData(_vehicleController.wheelData[1], networkVelocity, ddftFL, ddftBR);
-        this.UpdateNetworkedWheelData(_vehicleController.wheelData[2], networkVelocity, ddftFR, futFL);
-        this.UpdateNetworkedWheelData(_vehicleController.wheelData[3], networkVelocity, ddftFR, futFR);
+        this.UpdateNetworkedWheelData(_vehicleController.wheelData[0], networkVelocity, frontDownforce, wheel0Slip);
+        this.UpdateNetworkedWheelData(_vehicleController.wheelData[1], networkVelocity, frontDownforce, wheel1Slip);
+        this.UpdateNetworkedWheelData(_vehicleController.wheelData[2], networkVelocity, rearDownforce, wheel2Slip);
+        this.UpdateNetworkedWheelData(_vehicleController.wheelData[3], networkVelocity, rearDownforce, wheel3Slip);
     }
 
     /// <summary>
