@@ -173,6 +173,6 @@ public class CarSmoothing : MonoBehaviour
         wd.origin = wd.transform.TransformPoint(wd.collider.center);
 
         // A layer mask of -5 clears bit 2 only, so every other layer is hit.
-        Physics.Raycast(wd.origin, -wd.transform.up, out wd.rayHit, wd.collider.suspensionDistance + wd.collider.radius, -5, QueryTriggerInteraction.Ignore);
+        Physics.Raycast(wd.origin, -wd.transform.up, out wd.rayHit, wd.collider.suspensionDistance + wd.collider.radius, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
     }
 }
