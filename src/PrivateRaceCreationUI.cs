@@ -107,7 +107,7 @@ public class PrivateRaceCreationUI : UIScreen
     private void OnPasswordInputChanged(string pass)
     {
         //check to see if password meets proper length
-        if (pass.Length == 4)
+        if (pass.Length == PhotonManager.NUMBER_OF_CHARACTERS_FOR_PASSWORD)
         {
             //it meets length requirements, clear out feedback to the player
             PasswordFeedbackText.text = string.Empty;
