@@ -74,8 +74,8 @@ public class MultiPlayerCreateRaceUI : UIScreen
         NumberOfLapsText.CheckReferenceSet(this);
         
         // Matches the clamp range in OnLapsValueChanged.
-        LapsSlider.minValue = 5;
-        LapsSlider.maxValue = 100;
+        LapsSlider.minValue = GameConstants.MIN_LAP_VALUE;
+        LapsSlider.maxValue = GameConstants.MAX_LAP_VALUE;
     }
 
     void OnEnable()
@@ -162,7 +162,7 @@ public class MultiPlayerCreateRaceUI : UIScreen
     {
         int factor = 5;
         // Snaps to multiples of 5 within 5..100, e.g. 37 becomes 35 and 38 becomes 40.
-        var rounded = Mathf.Clamp(Mathf.RoundToInt(lapsValue/factor) * factor, 5, 100);
+        var rounded = Mathf.Clamp(Mathf.RoundToInt(lapsValue/factor) * factor, GameConstants.MIN_LAP_VALUE, GameConstants.MAX_LAP_VALUE);
 
         // The text is refreshed before the slider is snapped, so it shows the raw value passed in
         // until the next change.
@@ -203,7 +203,7 @@ public class MultiPlayerCreateRaceUI : UIScreen
         var time = TimeOfDayToggleGroup.ActiveToggles().ToList()[0].GetComponent<TimeTag>().Time;
         // Laps are read from preferences, which OnLapsValueChanged keeps in step with the slider.
         var laps = FSGSingleton<PlayerPreferencesManager>.Instance.Prefs.Settings.LastLapsCount;
-        const byte maxPlayers = 15;
+        const byte maxPlayers = GameConstants.MULTIPLAYER_DEFAULT_PLAYER_COUNT;
             
         FSGPunSingleton<PhotonManager>.Instance.CreateRoom(_privateRaceName, _privateRacePassword, track, car, time, laps, maxPlayers);
             
