@@ -684,7 +684,7 @@ public class PhotonManager : FSGPunSingleton<PhotonManager>
     IEnumerator<float> RestartTimer()
     {
         int playersVotedRestartCount = 0;
-        RemainingTimeToRestart = 60; //seconds
+        RemainingTimeToRestart = GameConstants.RESTART_MAX_TIME; //seconds
         while (RemainingTimeToRestart > 0)
         {
             playersVotedRestartCount = 0;
