@@ -292,9 +292,9 @@ public class LeaderboardsUI : UIScreen
 
         if (amountNeeded > availableEntries.Count)
         {
-            int fetchesToGo = availableEntries.Count;
+            int availableCount = availableEntries.Count;
             // build new entries that is missing
-            for (int i = 0; i < amountNeeded - fetchesToGo; i++)
+            for (int i = 0; i < amountNeeded - availableCount; i++)
             {
                 LeaderboardEntryUI item = Instantiate(this.LeaderboardEntryTemplate, this.LeaderboardContent.transform);
                 item.IsAvailable = true;
