@@ -108,20 +108,20 @@ public class LoadingScreenUI : UIScreen
         }
 
         this._elapsedTimeFakeLoading += Time.deltaTime;
-        float n = Mathf.Clamp01(this._elapsedTimeFakeLoading / this._timeToLoad);
-        this.ProgressFillImage.fillAmount = n;
+        float progress = Mathf.Clamp01(this._elapsedTimeFakeLoading / this._timeToLoad);
+        this.ProgressFillImage.fillAmount = progress;
         // The scrollbar handle trails the fill by 0.1, so it can go below zero at the start.
-        this.ProgressBarScrollbar.value = n - 0.1f;
-        this.LoadingPercentageText.text = string.Format("{0:0}%", n * 100f);
+        this.ProgressBarScrollbar.value = progress - 0.1f;
+        this.LoadingPercentageText.text = string.Format("{0:0}%", progress * 100f);
 
 
         // The alpha swings between 0.6 and 1.0, making a pulse.
         float alpha = Mathf.PingPong(Time.time / _glowSpeed, 0.4f);
         this.ProgressBarLoadingGlowImage.color = new Color(1f, 1f, 1f, alpha + 0.6f);
-        this.ProgressBarLoadingGlowImage.enabled = n < 1f;
+        this.ProgressBarLoadingGlowImage.enabled = progress < 1f;
 
         // If finished faking loading, this will wait until the actuall unity scene finishes loading.
-        if (n == 1f && FSGSingleton<ApplicationManager>.Instance.SceneLoadingRoutine != null
+        if (progress == 1f && FSGSingleton<ApplicationManager>.Instance.SceneLoadingRoutine != null
             && FSGSingleton<ApplicationManager>.Instance.SceneLoadingRoutine.progress >= 0.9f)
         {
             // Multiplayer, wait until all other players have loaded the scene.
