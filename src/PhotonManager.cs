@@ -183,11 +183,11 @@ public class PhotonManager : FSGPunSingleton<PhotonManager>
 
         List<FSGRaceRoom> rooms = GetRooms();
 
-        foreach (FSGRaceRoom room2 in rooms)
+        foreach (FSGRaceRoom listedRoom in rooms)
         {
-            if (room2.ID == room.ID)
+            if (listedRoom.ID == room.ID)
             {
-                if (room2.Status != FSGRaceRoom.State.WaitingRoom)
+                if (listedRoom.Status != FSGRaceRoom.State.WaitingRoom)
                 {
                     FSGDebug.Log("Room is not in waiting room. Refreshing UI");
                     FSGSingleton<UIManager>.Instance.MultiPlayerLobbyUIInstance.RefreshLobbyUI();
