@@ -29,10 +29,10 @@ public class PlayerStatistics {
         int carsCount = Enum.GetValues(typeof(GameConstants.CarTypes)).Length;
         int tracksCount = Enum.GetValues(typeof(GameConstants.Tracks)).Length;
 
-        for (int trackCount = 0; trackCount < tracksCount; trackCount++) {
+        for (int track = 0; track < tracksCount; track++) {
             for (int carType = 0; carType < carsCount; carType++) {
                 PlayedGames.Add(new TrackCarPlayedData() {
-                    Track   = (GameConstants.Tracks)trackCount,
+                    Track   = (GameConstants.Tracks)track,
                     CarType = (GameConstants.CarTypes)carType
                 });
             }
