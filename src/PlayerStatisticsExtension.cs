@@ -141,22 +141,22 @@ public static class PlayerStatisticsExtension
     /// <summary>
     /// Same lookup as for track data, but it matches by driver only.
     /// </summary>
-    static PlayerStatistics.DriversPlayedCountData GetMatchingData(this PlayerStatistics.DriversPlayedCountData localData, int localDataIndex, List<PlayerStatistics.DriversPlayedCountData> serverTrackData)
+    static PlayerStatistics.DriversPlayedCountData GetMatchingData(this PlayerStatistics.DriversPlayedCountData localData, int localDataIndex, List<PlayerStatistics.DriversPlayedCountData> serverDriverData)
     {
-        if (serverTrackData.Count > localDataIndex && localData.Driver == serverTrackData[localDataIndex].Driver)
+        if (serverDriverData.Count > localDataIndex && localData.Driver == serverDriverData[localDataIndex].Driver)
         {
-            return serverTrackData[localDataIndex];
+            return serverDriverData[localDataIndex];
         }
 
         // Fall back to looking through all our data...
-        for (int i = 0; i < serverTrackData.Count; i++)
+        for (int i = 0; i < serverDriverData.Count; i++)
         {
             if (i == localDataIndex)
                 continue;
 
-            if (localData.Driver == serverTrackData[i].Driver)
+            if (localData.Driver == serverDriverData[i].Driver)
             {
-                return serverTrackData[i];
+                return serverDriverData[i];
             }
         }
 
