@@ -227,29 +227,29 @@ public class PlayerStatisticsManager : FSGSingleton<PlayerStatisticsManager>
     /// </summary>
     public void MergeDataWithJson(Dictionary<string, UserDataRecord> resultData)
     {
-        var tempStats = new PlayerStatistics();
+        var serverStatistics = new PlayerStatistics();
 
         if (resultData.ContainsKey(PLAYER_STATISTICS_PLAYED_GAMES_PLAYFAB_KEY))
         {
-            tempStats.PlayedGames = JsonWrapper.DeserializeObject<List<PlayerStatistics.TrackCarPlayedData>>(resultData[PLAYER_STATISTICS_PLAYED_GAMES_PLAYFAB_KEY].Value, new FSGSerializerStrategy());
+            serverStatistics.PlayedGames = JsonWrapper.DeserializeObject<List<PlayerStatistics.TrackCarPlayedData>>(resultData[PLAYER_STATISTICS_PLAYED_GAMES_PLAYFAB_KEY].Value, new FSGSerializerStrategy());
         }
 
         if (resultData.ContainsKey(PLAYER_STATISTICS_CURRENT_XP_PLAYFAB_KEY))
         {
-            tempStats.CurrentPlayerExp = JsonWrapper.DeserializeObject<int>(resultData[PLAYER_STATISTICS_CURRENT_XP_PLAYFAB_KEY].Value, new FSGSerializerStrategy());
+            serverStatistics.CurrentPlayerExp = JsonWrapper.DeserializeObject<int>(resultData[PLAYER_STATISTICS_CURRENT_XP_PLAYFAB_KEY].Value, new FSGSerializerStrategy());
         }
 
         if (resultData.ContainsKey(PLAYER_STATISTICS_DRIVERS_USED_PLAYFAB_KEY))
         {
-            tempStats.DriversUsed = JsonWrapper.DeserializeObject<List<PlayerStatistics.DriversPlayedCountData>>(resultData[PLAYER_STATISTICS_DRIVERS_USED_PLAYFAB_KEY].Value, new FSGSerializerStrategy());
+            serverStatistics.DriversUsed = JsonWrapper.DeserializeObject<List<PlayerStatistics.DriversPlayedCountData>>(resultData[PLAYER_STATISTICS_DRIVERS_USED_PLAYFAB_KEY].Value, new FSGSerializerStrategy());
         }
 
         if (resultData.ContainsKey(PLAYER_STATISTICS_MINUTES_PLAYED_PLAYFAB_KEY))
         {
-            tempStats.MinutesPlayed = JsonWrapper.DeserializeObject<int>(resultData[PLAYER_STATISTICS_MINUTES_PLAYED_PLAYFAB_KEY].Value, new FSGSerializerStrategy());
+            serverStatistics.MinutesPlayed = JsonWrapper.DeserializeObject<int>(resultData[PLAYER_STATISTICS_MINUTES_PLAYED_PLAYFAB_KEY].Value, new FSGSerializerStrategy());
         }
 
-        Statistics.Merge(tempStats);
+        Statistics.Merge(serverStatistics);
     }
 
     public int GetTimePlayedInMinutes()
@@ -496,11 +496,11 @@ public class PlayerStatisticsManager : FSGSingleton<PlayerStatisticsManager>
             totalPlacements.z += data.MultiPlayer.OtherPlacements;
         }
 
-        float value = totalPlacements.w + totalPlacements.x + totalPlacements.y + totalPlacements.z;
+        float placementsCount = totalPlacements.w + totalPlacements.x + totalPlacements.y + totalPlacements.z;
         // With no placements the zero vector is returned, which avoids dividing by 0.
-        if (value == 0f) return totalPlacements;
+        if (placementsCount == 0f) return totalPlacements;
 
-        Vector4 normalized = new Vector4 { w = totalPlacements.w / value, x = totalPlacements.x / value, y = totalPlacements.y / value, z = totalPlacements.z / value };
+        Vector4 normalized = new Vector4 { w = totalPlacements.w / placementsCount, x = totalPlacements.x / placementsCount, y = totalPlacements.y / placementsCount, z = totalPlacements.z / placementsCount };
 
         return normalized;
     }
@@ -521,18 +521,18 @@ public class PlayerStatisticsManager : FSGSingleton<PlayerStatisticsManager>
 
     int GetRacesForFilter(bool getSoloGames, bool getAiGames, bool getMPGames, PlayerStatistics.TrackCarPlayedData trackData)
     {
-        int c = 0;
+        int racesCount = 0;
 
         if (getAiGames)
-            c += trackData.AIGamesPlayed;
+            racesCount += trackData.AIGamesPlayed;
 
         if (getSoloGames)
-            c += trackData.SoloGamesPlayed;
+            racesCount += trackData.SoloGamesPlayed;
 
         if (getMPGames)
-            c += trackData.MpGamesPlayed;
+            racesCount += trackData.MpGamesPlayed;
 
-        return c;
+        return racesCount;
     }
 
     /// <summary>
