@@ -69,7 +69,7 @@ public class RaceTests : GameTest, IDisposable
         Assert.Equal(GameConstants.GetDriverData(driver).RealName, Text("DriverBioNameText"));
         Assert.Equal(driver, CarRenderTexture.Instance.CurrentDriver);
 
-        // S28: a saved driver of another car type; Previous wraps to the last driver instead of throwing.
+        // A saved driver of another car type; Previous wraps to the last driver instead of throwing.
         PlayerPreferencesManager.Instance.ChangeSkin(Enum.GetValues<GameConstants.Driver>().First(d => !drivers.Contains(d)));
         Run("click CarSelectionUI/MainBackgroundButton/PreviousCarSkinButton");
         Assert.Equal(GameConstants.GetDriverData(drivers[^1]).RealName, Text("DriverBioNameText"));
@@ -83,9 +83,9 @@ public class RaceTests : GameTest, IDisposable
         Run("click HotLapsUI/TrackSelectionButton");
         Run("toggle TrackSelectionToggleGroup/DTM");
         Run("toggle TimeToggleGroup/NightTimeToggle");
-        Assert.Equal("DTMNight", Loader.trackToRace); // S20: the time alone rebuilds it
+        Assert.Equal("DTMNight", Loader.trackToRace); // the time alone rebuilds it
         Run("click TrackSelectionUI/MainBackgroundButton/ApplyButton");
-        SceneManager.sceneLoaded += (scene, mode) => new GameObject("RealtimeProbe").AddComponent<ReflectionProbe>(); // S22: no baked texture
+        SceneManager.sceneLoaded += (scene, mode) => new GameObject("RealtimeProbe").AddComponent<ReflectionProbe>(); // no baked texture
         Start();
         Assert.Equal("DTM", SceneManager.GetActiveScene().name);
         Assert.True(GameObject.Find("NightLights").activeSelf);
@@ -168,7 +168,7 @@ public class RaceTests : GameTest, IDisposable
         car.GetComponent<Rigidbody>().velocity = new Vector3(20f, 0f, 0f);
         EngineHost.Step();
         Assert.Equal(0.25f, input.MinThrottle);
-        car.GetComponent<Rigidbody>().velocity = new Vector3(5f, 0f, 0f); // S14: a crash drops the speed in one step
+        car.GetComponent<Rigidbody>().velocity = new Vector3(5f, 0f, 0f); // a crash drops the speed in one step
         EngineHost.Step();
         Assert.Equal(0f, input.MinThrottle);
         Assert.True(UnityEngine.Object.FindObjectOfType<CrowdAudioSource>().GetComponent<AudioSource>().volume > 0);
@@ -185,7 +185,7 @@ public class RaceTests : GameTest, IDisposable
         IRDSStatistics.CurrentCar.lapTime = 4f; // ...then drops to last before the others cross
         Run("wait 8");
         Assert.Equal("<color=#ffff00ff>3</color>/5", Text("CurrentLapText"));
-        Assert.StartsWith("+", Text("LapTimeDeltaText")); // S7: the gap to the leader, not the leader's timer
+        Assert.StartsWith("+", Text("LapTimeDeltaText")); // the gap to the leader, not the leader's timer
     }
 
     [Fact]
@@ -229,7 +229,7 @@ public class RaceTests : GameTest, IDisposable
         IRDSStatistics.CurrentCar.lapTime = 4f;
         RunTo(Screen.EndOfGame);
         Run("wait 9");
-        Assert.Equal("11", Text("SinglePlayerResultElements9/FinishPositionText")); // S17
+        Assert.Equal("11", Text("SinglePlayerResultElements9/FinishPositionText"));
         Assert.Equal(Prefs.Settings.PlayerName, Text("SinglePlayerResultElements9/DriverNameText"));
         Assert.Equal("0:04.000", Text("SinglePlayerResultElements9/BestLapTimeText"));
         Assert.Equal(0, EngineHost.ExceptionCount);
@@ -242,7 +242,7 @@ public class RaceTests : GameTest, IDisposable
         UnityEngine.Screen.height = 1125;
         SetUp("slide AIQuantitySlider 10");
         Start();
-        Assert.Equal(new[] { "1", "2", "3", "9", "10", "11" }, Enumerable.Range(0, 6).Select(Card)); // S25
+        Assert.Equal(new[] { "1", "2", "3", "9", "10", "11" }, Enumerable.Range(0, 6).Select(Card));
         Assert.Equal(Prefs.Settings.PlayerName, Text("InGamePositionElements5/DriverNameText"));
     }
 

@@ -108,7 +108,7 @@ public class ServicesTests : GameTest
         Run("wait 6");
         Assert.Equal(2, EtceteraAndroid.ReviewPromptsShown.Count);
 
-        // S32: a pending prompt is dropped when the count moves on, and the retries stop.
+        // A pending prompt is dropped when the count moves on, and the retries stop.
         Run("click AppSettingsButton");
         Race(); Race(); Race(); Race();
         var log = new StringWriter();
