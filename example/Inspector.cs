@@ -90,14 +90,14 @@ public static class Inspector
         return field.IsPublic || field.GetCustomAttribute<SerializeField>() != null;
     }
 
-    static void FillComponent(Component component, GameObject[] root)
+    static void FillComponent(Component component, GameObject[] roots)
     {
         for (var type = component.GetType(); type != null && type.Assembly != typeof(MonoBehaviour).Assembly; type = type.BaseType)
         {
             foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 if (!IsSerialized(field) || !IsNull(field.GetValue(component))) continue;
-                object value = Make(field.FieldType, field.Name, component, root, type.Name + "." + field.Name);
+                object value = Make(field.FieldType, field.Name, component, roots, type.Name + "." + field.Name);
                 if (value != null) field.SetValue(component, value);
             }
         }
@@ -110,19 +110,19 @@ public static class Inspector
         return value == null;
     }
 
-    static object Make(Type type, string name, Component owner, GameObject[] root, string key, bool fresh = false)
+    static object Make(Type type, string name, Component owner, GameObject[] roots, string key, bool fresh = false)
     {
         if (type == typeof(string)) return "";
         if (type == typeof(AnimationCurve)) return AnimationCurve.Linear(0, 0, 1, 1);
         if (type == typeof(GameObject)) return Child(owner, name).gameObject;
-        if (typeof(Component).IsAssignableFrom(type)) return MakeComponent(type, name, owner, fresh ? null : root);
+        if (typeof(Component).IsAssignableFrom(type)) return MakeComponent(type, name, owner, fresh ? null : roots);
         if (typeof(UnityEngine.Object).IsAssignableFrom(type)) return Resources.Load(name, type);
         if (type.IsArray)
         {
             var element = type.GetElementType();
             int length = ArrayLengths.TryGetValue(key, out var n) ? n : (typeof(UnityEngine.Object).IsAssignableFrom(element) && !typeof(Component).IsAssignableFrom(element) ? 4 : 0);
             var array = Array.CreateInstance(element, length);
-            for (int i = 0; i < length; i++) array.SetValue(Make(element, name + i, owner, root, key + "[]", true), i);
+            for (int i = 0; i < length; i++) array.SetValue(Make(element, name + i, owner, roots, key + "[]", true), i);
             return array;
         }
         if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
@@ -152,12 +152,12 @@ public static class Inspector
         return child;
     }
 
-    static object MakeComponent(Type type, string name, Component owner, GameObject[] root)
+    static object MakeComponent(Type type, string name, Component owner, GameObject[] roots)
     {
-        if (type.Assembly == GameAssembly && root != null)
+        if (type.Assembly == GameAssembly && roots != null)
         {
             // Another of the game's parts: the Inspector points at the one in the scene (or a kept manager).
-            var existing = root.SelectMany(r => r.GetComponentsInChildren(type, true)).FirstOrDefault()
+            var existing = roots.SelectMany(r => r.GetComponentsInChildren(type, true)).FirstOrDefault()
                 ?? UnityEngine.Object.FindObjectsOfType(type).FirstOrDefault() as Component;
             if (existing != null) return existing;
             if (IsSingleton(type)) return null;
