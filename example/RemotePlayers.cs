@@ -19,7 +19,7 @@ public class RemotePlayers : MonoBehaviour
     static RemotePlayers s_instance;
     static readonly List<int> s_finished = new List<int>();
     static string s_sent;
-    static float s_restartCount;
+    static float s_remainingTimeToRestart;
 
     /// <summary>room TRACK CAR TIME LAPS PLAYERS [NAME PASSWORD]: another player's room in the lobby.</summary>
     public static void AddRoom(string args)
@@ -106,9 +106,9 @@ public class RemotePlayers : MonoBehaviour
     /// </summary>
     static void Host(PhotonPlayer[] players)
     {
-        float restartCount = PhotonManager.Instance.RemainingTimeToRestart;
-        bool restartWaitRanOut = s_restartCount > 0 && restartCount <= 0 && s_finished.Count >= players.Length;
-        s_restartCount = restartCount;
+        float remaining = PhotonManager.Instance.RemainingTimeToRestart;
+        bool restartWaitRanOut = s_remainingTimeToRestart > 0 && remaining <= 0 && s_finished.Count >= players.Length;
+        s_remainingTimeToRestart = remaining;
         Func<LR, bool> allAt = step => players.All(p => (LR)Convert.ToInt32(p.CustomProperties[PhotonManager.LOADING_READY_KEY] ?? 0) == step);
         if (PhotonManager.Instance.GetCurrentRaceRoom().Status == FSGRaceRoom.State.WaitingRoom && players.All(p => Equals(p.CustomProperties[PhotonManager.READY_CHECK_KEY], true)))
         {
