@@ -34,7 +34,7 @@ public class RemotePlayers : MonoBehaviour
         PhotonNetwork.AddRemoteRoom($"{track},{car},{n}", new Hashtable {
             { PhotonManager.STATUS_KEY, FSGRaceRoom.State.WaitingRoom }, { PhotonManager.TRACK_KEY, (int)track }, { PhotonManager.CAR_KEY, (int)car },
             { PhotonManager.DAYTIME_KEY, (int)Enum.Parse<GameConstants.DayNight>(a[2], true) }, { PhotonManager.LAPS_KEY, int.Parse(a[3]) },
-            { PhotonManager.NAME_KEY, a.Length > 5 ? a[5] : "" }, { PhotonManager.PASSWORD_KEY, a.Length > 5 ? a[6] : "" } }, int.Parse(a[4]), 15);
+            { PhotonManager.NAME_KEY, a.Length > 5 ? a[5] : "" }, { PhotonManager.PASSWORD_KEY, a.Length > 5 ? a[6] : "" } }, int.Parse(a[4]), GameConstants.MULTIPLAYER_DEFAULT_PLAYER_COUNT);
         Ensure();
     }
 

@@ -34,8 +34,8 @@ public static class Scenes
         foreach (var (field, length) in new[] {
             ("CareerUI.CareerPositionElements", 9), ("CareerUI.CareerMapRaceElements", GameConstants.CareerStage.Length),
             ("EndOfGameUI.HotLapsResultElements", 10), ("EndOfGameUI.SinglePlayerResultElements", 10),
-            ("EndOfGameUI.MultiPlayerResultElements", 15), ("InGameScreenUI.InGamePositionElements", 8),
-            ("InGameScreenUI.CountdownSprites", 3), ("RaceOptionsUI.InputControlModes", 3), ("TrackerOHD.ArrowWingsRectTransforms", 2) })
+            ("EndOfGameUI.MultiPlayerResultElements", GameConstants.MULTIPLAYER_DEFAULT_PLAYER_COUNT), ("InGameScreenUI.InGamePositionElements", 8),
+            ("InGameScreenUI.CountdownSprites", 3), ("RaceOptionsUI.InputControlModes", GameConstants.CONTROLMODE_LENGTH), ("TrackerOHD.ArrowWingsRectTransforms", 2) })
             Inspector.ArrayLengths[field] = length;
         Inspector.Companions[typeof(CareerRankingUIElement)] = new[] { typeof(UnityEngine.UI.Image) };
         Inspector.Companions[typeof(CareerMapRaceElement)] = new[] { typeof(Animator) };
