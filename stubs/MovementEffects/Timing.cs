@@ -12,15 +12,15 @@ namespace MovementEffects {
     /// Time.time to resume at; a value already past (0, or a small raw float) resumes on the next frame.
     /// </summary>
     public class Timing : MonoBehaviour {
-        class Entry { public IEnumerator<float> E; public CoroutineHandle H; public float At; public int SteppedFrame; }
+        class Entry { public IEnumerator<float> Routine; public CoroutineHandle Handle; public float At; public int SteppedFrame; }
 
         static Timing _runner;
         readonly List<Entry> _running = new List<Entry>();
 
         public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine) {
-            var e = new Entry { E = coroutine, H = new CoroutineHandle() };
+            var e = new Entry { Routine = coroutine, Handle = new CoroutineHandle() };
             if (Step(e)) Runner._running.Add(e);
-            return e.H;
+            return e.Handle;
         }
 
         public static void KillCoroutines(CoroutineHandle handle) { if (handle != null) handle.Killed = true; }
@@ -45,22 +45,22 @@ namespace MovementEffects {
 
         /// <summary>Resumes a coroutine once; false when it ended, threw or was killed.</summary>
         static bool Step(Entry e) {
-            if (e.H.Killed) return false;
+            if (e.Handle.Killed) return false;
             try {
-                if (!e.E.MoveNext()) return false;
+                if (!e.Routine.MoveNext()) return false;
             } catch (Exception ex) {
                 Debug.LogException(ex);
                 return false;
             }
-            e.At = e.E.Current;
+            e.At = e.Routine.Current;
             e.SteppedFrame = Time.frameCount;
-            return !e.H.Killed;
+            return !e.Handle.Killed;
         }
 
         void Update() {
             float now = Time.time;
             foreach (var e in _running.ToArray())
-                if (e.H.Killed || (Time.frameCount != e.SteppedFrame && now >= e.At && !Step(e))) _running.Remove(e);
+                if (e.Handle.Killed || (Time.frameCount != e.SteppedFrame && now >= e.At && !Step(e))) _running.Remove(e);
         }
     }
 }
