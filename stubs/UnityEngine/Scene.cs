@@ -91,8 +91,7 @@ namespace UnityEngine.SceneManagement {
 
         static void Unload(int handle) {
             foreach (var g in GameObject.Live.Where(g => g.transform.parent == null && g.sceneHandle == handle).ToList()) g.DestroyNow();
-            var s = new Scene(handle);
-            sceneUnloaded?.Invoke(s);
+            sceneUnloaded?.Invoke(new Scene(handle));
             s_scenes.Remove(handle);
         }
 
