@@ -19,7 +19,7 @@ public class RemotePlayers : MonoBehaviour
     static RemotePlayers s_instance;
     static readonly List<int> s_finished = new List<int>();
     static string s_sent;
-    static float s_restartCount;
+    static float s_remainingTimeToRestart;
 
     /// <summary>room TRACK CAR TIME LAPS PLAYERS [NAME PASSWORD]: another player's room in the lobby.</summary>
     public static void AddRoom(string args)
@@ -34,7 +34,7 @@ public class RemotePlayers : MonoBehaviour
         PhotonNetwork.AddRemoteRoom($"{track},{car},{n}", new Hashtable {
             { PhotonManager.STATUS_KEY, FSGRaceRoom.State.WaitingRoom }, { PhotonManager.TRACK_KEY, (int)track }, { PhotonManager.CAR_KEY, (int)car },
             { PhotonManager.DAYTIME_KEY, (int)Enum.Parse<GameConstants.DayNight>(a[2], true) }, { PhotonManager.LAPS_KEY, int.Parse(a[3]) },
-            { PhotonManager.NAME_KEY, a.Length > 5 ? a[5] : "" }, { PhotonManager.PASSWORD_KEY, a.Length > 5 ? a[6] : "" } }, int.Parse(a[4]), 15);
+            { PhotonManager.NAME_KEY, a.Length > 5 ? a[5] : "" }, { PhotonManager.PASSWORD_KEY, a.Length > 5 ? a[6] : "" } }, int.Parse(a[4]), GameConstants.MULTIPLAYER_DEFAULT_PLAYER_COUNT);
         Ensure();
     }
 
@@ -106,9 +106,9 @@ public class RemotePlayers : MonoBehaviour
     /// </summary>
     static void Host(PhotonPlayer[] players)
     {
-        float restartCount = PhotonManager.Instance.RemainingTimeToRestart;
-        bool restartWaitRanOut = s_restartCount > 0 && restartCount <= 0 && s_finished.Count >= players.Length;
-        s_restartCount = restartCount;
+        float remaining = PhotonManager.Instance.RemainingTimeToRestart;
+        bool restartWaitRanOut = s_remainingTimeToRestart > 0 && remaining <= 0 && s_finished.Count >= players.Length;
+        s_remainingTimeToRestart = remaining;
         Func<LR, bool> allAt = step => players.All(p => (LR)Convert.ToInt32(p.CustomProperties[PhotonManager.LOADING_READY_KEY] ?? 0) == step);
         if (PhotonManager.Instance.GetCurrentRaceRoom().Status == FSGRaceRoom.State.WaitingRoom && players.All(p => Equals(p.CustomProperties[PhotonManager.READY_CHECK_KEY], true)))
         {
