@@ -21,7 +21,7 @@ namespace UnityEngine {
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static string installerName { get; set; } = "";
         public static ApplicationInstallMode installMode { get; set; } = ApplicationInstallMode.Store;
-        // Host hook: the last URL the game asked to open.
+        // Logs the URL the game asks to open.
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
     }
 
